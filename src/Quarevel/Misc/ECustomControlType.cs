@@ -1,0 +1,72 @@
+namespace Quarevel.Misc
+{
+    /// <summary>
+    /// The kind of a skinned control: it picks the skin image and glyph a control draws with.
+    /// </summary>
+    public enum ECustomControlType
+    {
+        Default,
+        Normal,
+        Unspecified,
+        Disabled,
+        RoundedPanel,
+        DarkRoundedPanel,
+        LightRoundedPanel,
+        Disclosure_Expander,
+        GroupBoxWorkflowStage,
+        GroupBoxMainTools,
+        GroupBoxTutorial,
+        GroupBoxTabbedControl,
+        GroupBoxSettings,
+        GroupBoxSettingsClosed,
+        GroupBoxSettingsSingle,
+        GroupBoxPreview,
+        GroupBoxLightingAdjustments,
+        GroupBoxHelp,
+        FormTitleBar,
+        FormCommandClose,
+        FormCommandMinimize,
+        FormCommandMaximize,
+        Primary,
+        PrimaryMoreOption,
+        PushButton,
+        LargeButton,
+        WorkflowButton,
+        WorkflowButtonNoHighlight,
+        TutorialButton,
+        DisclosureButton,
+        DisclosureSettingsButton,
+        DisclosureArrowButton,
+        DisclosureButtonAdOptions,
+        ButtonLightSmoothing,
+        ButtonProcess,
+        ButtonProcessWF2,
+        ButtonProcessDark,
+        ButtonProcessLight,
+        ButtonOkPAApply,
+        ButtonOkWf2,
+        ButtonCancelWf2,
+        ButtonFitContinueMask,
+        ButtonSplitActiveMask,
+        ButtonBrowseLoad,
+        ButtonAdvRetApply,
+        ButtonViewDeghostResult,
+        ButtonReset,
+        ButtonBrush,
+        ButtonReplaceItem,
+        ButtonZoomInImage,
+        ButtonZoomOutImage,
+        ButtonUndo,
+        ButtonRedo,
+        ButtonUndoSmall,
+        ButtonRedoSmall,
+        ButtonFitImage,
+        ButtonActualSizeImage,
+        ButtonFillImage,
+
+        /// <summary>Same button as ButtonReset.</summary>
+        ResetButton = ButtonReset,
+        /// <summary>Same button as ButtonBrush.</summary>
+        BrushButton = ButtonBrush
+    }
+}

@@ -1,0 +1,8 @@
+namespace Quarevel.Misc
+{
+    public enum EScrollbarOrientation
+    {
+        Horizontal,
+        Vertical
+    }
+}
