@@ -145,12 +145,13 @@ namespace ZaltaNix
             // This records ItemHeight as built. OnMeasureItem compares it with DropDownItemHeight
             // to notice a DPI change that bypassed the ItemHeight setter.
             this.scaledItemHeight = ItemHeight;
+            // DropDownList keeps the text area from being editable, so painting the text from Text
+            // in OnPaint covers everything that is shown. It is set before the transparent back
+            // colour, which an editable text area refuses.
+            DropDownStyle = ComboBoxStyle.DropDownList;
             SetStyle(ControlStyles.SupportsTransparentBackColor, true);
             BackColor = Color.Transparent;
             this.Font = new Font("Tahoma", 9, FontStyle.Regular, GraphicsUnit.Point);
-            // DropDownList keeps the text area from being editable, so painting the text from Text
-            // in OnPaint covers everything that is shown.
-            DropDownStyle = ComboBoxStyle.DropDownList;
 
             ItemsCanBeChecked = true;
         }
