@@ -105,9 +105,7 @@ namespace ZaltaNix
             {
                 int val = Int32.Parse(this.Text);
 
-                // With AllowNegative set, negatives are rejected; this is the code's behaviour
-                // regardless of the name.
-                bool validNumber = (!AllowNegative || val >= 0);
+                bool validNumber = (AllowNegative || val >= 0);
                 validNumber = validNumber && (val >= MinValue);
                 validNumber = validNumber && (val <= MaxValue);
 
