@@ -45,7 +45,7 @@ namespace ZaltaNix
         private Bitmap GetFittingIcon(Bitmap icon)
         {
             Size iconSize = icon.Size;
-            int itemSize = GetItemHeight(0);
+            int itemSize = this.ItemHeight;
 
             float ratio = (float)itemSize / (float)iconSize.Height;
             int width = (int)(iconSize.Width * ratio);

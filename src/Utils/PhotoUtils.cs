@@ -174,8 +174,8 @@ namespace ZaltaNix.Utils
 
                 if (val > 0)
                     sign = "+";
-                else if (val < 0)
-                    sign = "";
+                else if (val < 0 && intEv == 0)
+                    sign = "-";
 
 
                 string whole = string.Format("{0}", intEv);

@@ -1,3 +1,4 @@
+using System.Drawing;
 using System.Windows.Forms;
 
 namespace ZaltaNix.Tests
@@ -14,6 +15,21 @@ namespace ZaltaNix.Tests
             form.Show();
             Application.DoEvents();
             return form;
+        }
+
+        /// <summary>
+        /// Paints the control into a bitmap through its own background and paint handlers.
+        /// </summary>
+        public static Bitmap Paint(Control control)
+        {
+            Bitmap bitmap = new Bitmap(control.Width, control.Height);
+            using (Graphics g = Graphics.FromImage(bitmap))
+            {
+                PaintEventArgs args = new PaintEventArgs(g, new Rectangle(Point.Empty, control.Size));
+                ControlInput.Raise(control, "OnPaintBackground", args);
+                ControlInput.Raise(control, "OnPaint", args);
+            }
+            return bitmap;
         }
     }
 }
