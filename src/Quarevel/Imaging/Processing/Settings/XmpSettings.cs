@@ -8,6 +8,14 @@ namespace Quarevel.Imaging.Processing.Settings
     public class XmpSettings : ICloneable
     {
         /// <summary>
+        /// The values a settings object is created with: Default gives the method's defaults.
+        /// </summary>
+        public enum ESettingsType
+        {
+            Default = 0
+        }
+
+        /// <summary>
         /// A copy of these settings, which can be changed without changing them.
         /// </summary>
         public virtual object Clone()

@@ -1,0 +1,17 @@
+using Quarevel.Imaging.Processing.Settings;
+
+namespace ZaltaNix.Blending
+{
+    /// <summary>
+    /// A blending settings panel; its colour settings are edited by ColorSettingsControl.
+    /// </summary>
+    public class RealisticSlidersControl : ProcessingSettingsControl
+    {
+        private readonly SharedProcessingSettings settings = new SharedProcessingSettings();
+
+        public SharedProcessingSettings CurrentSettings
+        {
+            get { return this.settings; }
+        }
+    }
+}
