@@ -60,6 +60,7 @@ namespace ZaltaNix.ToneMapping
 					settings.SetSticky();
 				else
 					settings.SetDefault();
+				SetSliderValues();
 
 				sldTonalRangeTC.SliderValueChanged += new KSlider.SliderValueHandler(SlidersValueChanged);
 				sldContrastTC.SliderValueChanged += new KSlider.SliderValueHandler(SlidersValueChanged);
