@@ -121,6 +121,18 @@ namespace ZaltaNix.Tests
         }
 
         [Fact]
+        public void ClonedSettingsChangeApartFromTheirOriginal()
+        {
+            ToneMappingSettings original = new ToneMappingSettings(EToneMappingMethod.DetailsEnhancer, XmpSettings.ESettingsType.Default);
+            original.Strength = 5f;
+            ToneMappingSettings copy = (ToneMappingSettings)original.Clone();
+            copy.Strength = 1f;
+            copy.SetGivenColorSaturation(ESettingsColorNames.Blue, 3f);
+            Assert.Equal(5f, original.Strength);
+            Assert.Equal(0.0, original.GetGivenColorSaturation(ESettingsColorNames.Blue));
+        }
+
+        [Fact]
         public void DetailsEnhancerSlidersPanoAndLightingWriteTheSettings()
         {
             DetailsEnhancerControl de = new DetailsEnhancerControl();
