@@ -30,11 +30,12 @@ namespace Quarevel.Imaging.Processing.Settings
         }
 
         /// <summary>
-        /// The default of each value, in EValue order, for each method.
+        /// The default of each value for each method.
         /// </summary>
         private static readonly Dictionary<EToneMappingMethod, float[]> defaults = new Dictionary<EToneMappingMethod, float[]>
         {
-            //                                                 Str  Lum  White    Black    SatH SatS MC MS HS SS SC Smo LS Comp Con
+            // Columns in EValue order: Strength, Luminosity, WhitePoint, BlackPoint, SaturationHighlights, SaturationShadows, MicroContrast,
+            // MicroSmoothing, HighlightsSmoothing, ShadowsSmoothing, ShadowsClipping, Smoothing, LightSmoothing, Compression, Contrast.
             { EToneMappingMethod.QuarevelCompatibility, new float[] { 70f, 0f, 0.25f,   0.25f,   0f, 0f, 0f, 0f, 0f, 0f, 0f, 0f, 4f, 0f, 0f } },
             { EToneMappingMethod.DetailsEnhancer,       new float[] { 70f, 0f, 0.25f,   0.25f,   0f, 0f, 0f, 0f, 0f, 0f, 0f, 0f, 4f, 0f, 0f } },
             { EToneMappingMethod.ToneCompressor,        new float[] { 0f,  0f, 0.0025f, 0.001f,  0f, 0f, 0f, 0f, 0f, 0f, 0f, 0f, 4f, 0f, 0f } },
