@@ -10,7 +10,6 @@ using Quarevel.Utils;
 using Quarevel.Misc;
 using System.Runtime.InteropServices;
 using ZaltaNix.Win32;
-using ZaltaNix.Win32.Dialogs;
 
 namespace ZaltaNix
 {
