@@ -314,7 +314,7 @@ namespace ZaltaNix
         protected override void OnPaint(PaintEventArgs e)
         {
             base.OnPaint(e);
-            if (photo == null)
+            if (photo == null || !photo.HasBuffer)
                 return;
 
             if (forceRefresh || bitmap == null)

@@ -38,7 +38,7 @@ namespace ZaltaNix.Tests
                         bm.SetPixel(x, y, Color.FromArgb(x % 256, y % 256, 128));
                 bm.Save(path, ImageFormat.Png);
             }
-            return new PhotoImage(path, false);
+            return new PhotoImage(path, true);
         }
 
         internal TestViewer ShowViewer(int photoWidth, int photoHeight, int width, int height)
