@@ -18,6 +18,7 @@ namespace ZaltaNix
     {
         private const float MinZoom = 0.05f;
         private const float MaxZoom = 8f;
+        private const uint GF_INERTIA = 2;
 
         private PhotoImage photo;
         private Bitmap bitmap;
@@ -26,6 +27,7 @@ namespace ZaltaNix
         private int imageY;
         private Rectangle boxRect = Rectangle.Empty;
         private int borderWidth = 1;
+        private bool allowPanInertia = true;
         private TouchSupport touchSupport;
 
         /// <summary>
@@ -77,6 +79,18 @@ namespace ZaltaNix
 
         protected override void WndProc(ref Message m)
         {
+            // Without inertia, the pan steps that the system adds after the finger lifts are dropped.
+            if (!allowPanInertia && m.Msg == NativeMethods.WM_GESTURE)
+            {
+                NativeMethods.GESTUREINFO info = new NativeMethods.GESTUREINFO();
+                if (NativeMethods.GetGestureInfo(m.LParam, ref info) && info.dwID == NativeMethods.GID_PAN
+                    && (info.dwFlags & GF_INERTIA) != 0)
+                {
+                    NativeMethods.CloseGestureInfoHandle(m.LParam);
+                    return;
+                }
+            }
+
             if (touchSupport.HandleEvent(ref m))
                 return;
 
@@ -159,7 +173,7 @@ namespace ZaltaNix
 
         public bool AllowPanInertia
         {
-            set { touchSupport.AllowPanInertia = value; }
+            set { allowPanInertia = value; }
         }
 
         public bool EnableDoubleBuffering

@@ -677,8 +677,8 @@ namespace ZaltaNix
 
             if (dragging)
             {
-                int x = scrollHorizontal.Value - (e.X - dragPoint.X);
-                int y = scrollVertical.Value - (e.Y - dragPoint.Y);
+                int x = dragImageX - (e.X - dragPoint.X);
+                int y = dragImageY - (e.Y - dragPoint.Y);
 
                 HandleDragging(x, y);
             }

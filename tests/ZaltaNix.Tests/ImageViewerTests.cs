@@ -6,6 +6,7 @@ using System.IO;
 using System.Reflection;
 using System.Windows.Forms;
 using Quarevel.Imaging;
+using ZaltaNix.Win32;
 using Xunit;
 
 namespace ZaltaNix.Tests
@@ -135,8 +136,9 @@ namespace ZaltaNix.Tests
             Assert.Equal(1, raised);
 
             SetCtrl(false);
+            int value = viewer.VerticalScrollbar.Value;
             PostWheel(form, inside, -120);
-            Assert.Equal(120, viewer.VerticalScrollbar.Value);
+            Assert.Equal(value + 120, viewer.VerticalScrollbar.Value);
 
             object filter = typeof(ScrollableDisplayableImageControl).GetField("eventPreFilter", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(viewer);
             ArrayList filters = (ArrayList)typeof(Application).GetField("message_filters", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
@@ -174,6 +176,7 @@ namespace ZaltaNix.Tests
 
             viewer.AllowDragging = true;
             viewer.Down(100, 100);
+            viewer.Move(80, 85);
             viewer.Move(60, 70);
             viewer.Up(60, 70);
             Assert.Equal(new Point(40, 30), viewer.ViewPort.Location);
@@ -210,6 +213,25 @@ namespace ZaltaNix.Tests
             viewer.SetPhotoImage(MakePhoto(400, 100));
             viewer.ZoomFactor = 1;
             Assert.Equal(new Size(200, 100), viewer.ClientImageSize);
+        }
+
+        [Fact]
+        public void TouchPanScrollsOrDragsAndTouchZoomZooms()
+        {
+            TestViewer viewer = ShowViewer(400, 300, 200, 150);
+            viewer.AllowDragging = true;
+            TouchScreenStandIn.PostPan(viewer, viewer.PointToScreen(new Point(100, 100)), viewer.PointToScreen(new Point(60, 70)), 2);
+            Assert.Equal(new Point(40, 30), viewer.ViewPort.Location);
+
+            int downs = 0;
+            viewer.MouseDown += delegate { downs++; };
+            viewer.TouchPanBehaviour = ScrollableDisplayableImageControl.TouchPanBehaviourType.MouseDrag;
+            TouchScreenStandIn.PostPan(viewer, viewer.PointToScreen(new Point(100, 100)), viewer.PointToScreen(new Point(80, 90)), 2);
+            Assert.Equal(new Point(60, 40), viewer.ViewPort.Location);
+            Assert.Equal(1, downs);
+
+            TouchScreenStandIn.PostZoom(viewer, viewer.PointToScreen(new Point(90, 70)), 1.5);
+            Assert.Equal(1.5f, viewer.ZoomFactor, 3);
         }
 
         [Fact]
