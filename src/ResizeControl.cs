@@ -24,7 +24,7 @@ namespace ZaltaNix
         public event EventHandler CustomSizeRequested;
         public bool ShowMls
         {
-            get { return RegistryAccess.IsRealEstateMode && LocalText.IsDefaultLanguage; }
+            get { return RegistryAccess.IsRealEstateMode && LocalText.IsDefaultLanguage && IsImageRatioMls; }
         }
 
         /// <summary>
