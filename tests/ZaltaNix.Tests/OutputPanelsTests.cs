@@ -1,0 +1,210 @@
+using System;
+using System.Drawing;
+using System.Threading;
+using System.Windows.Forms;
+using Microsoft.Win32;
+using Quarevel.Misc;
+using Xunit;
+
+namespace ZaltaNix.Tests
+{
+    public class OutputPanelsTests
+    {
+        /// <summary>
+        /// Sets a value under the program's registry key and gives back what was there, so that
+        /// a test can put it back.
+        /// </summary>
+        internal static object SetRegistry(string name, object value)
+        {
+            using (RegistryKey key = Registry.CurrentUser.CreateSubKey(RegistryAccess.SettingsKey))
+            {
+                object old = key.GetValue(name);
+                if (value == null)
+                {
+                    key.DeleteValue(name, false);
+                }
+                else
+                {
+                    key.SetValue(name, value);
+                }
+                return old;
+            }
+        }
+
+        private static T Find<T>(Control parent, string name) where T : Control
+        {
+            return (T)parent.Controls.Find(name, true)[0];
+        }
+
+        [Fact]
+        public void SaveSettingsShowsAndWritesTheSetting()
+        {
+            object old = SetRegistry("SaveSettingsWithImage", 0);
+            try
+            {
+                SaveSettingsControl control = new SaveSettingsControl();
+                using (Form form = TestForms.Show(control))
+                {
+                    CheckBox box = Find<CheckBox>(control, "chkSaveSettings");
+                    Assert.False(box.Checked);
+                    Assert.Equal("Save the settings with the image", box.Text);
+                    box.Checked = true;
+                    Application.DoEvents();
+                    Assert.True(RegistryAccess.SaveSettingsWithImage);
+                    box.Checked = false;
+                    Assert.False(RegistryAccess.SaveSettingsWithImage);
+                }
+            }
+            finally
+            {
+                SetRegistry("SaveSettingsWithImage", old);
+            }
+        }
+
+        [Fact]
+        public void ProgressFromAWorkerUpdatesTextBarAndWrappedHeight()
+        {
+            ProgressControl control = new ProgressControl();
+            using (Form form = TestForms.Show(control))
+            {
+                Label label = Find<Label>(control, "lblDetails");
+                ProgressBar bar = Find<ProgressBar>(control, "jauge");
+                int height = control.Height;
+                int labelHeight = label.Height;
+                string text = "Aligning the exposures and merging them into one image, please wait while this is done";
+
+                Thread worker = new Thread(() => control.Notifier.SetProgress(text, 30, 40));
+                worker.Start();
+                while (worker.IsAlive)
+                {
+                    Application.DoEvents();
+                }
+
+                Assert.Equal(text, label.Text);
+                Assert.Equal(40, bar.Maximum);
+                Assert.Equal(30, bar.Value);
+                int lines = (int)Math.Ceiling(label.PreferredWidth / (float)control.Width);
+                Assert.True(lines > 1);
+                Assert.Equal(lines * label.PreferredHeight, label.Height);
+                Assert.Equal(height + label.Height - labelHeight, control.Height);
+                Assert.True(bar.Top >= label.Bottom);
+            }
+        }
+
+        [Fact]
+        public void ProgressStopAndStopButtonRaiseTheirEvents()
+        {
+            ProgressControl control = new ProgressControl();
+            using (Form form = TestForms.Show(control))
+            {
+                int done = 0, clicked = 0;
+                control.ProgressDone += () => done++;
+                control.StopButtonClicked += (s, e) => clicked++;
+                control.Notifier.StartProgress();
+                Assert.Equal(0, done);
+                control.Notifier.StopProgress();
+                Assert.Equal(1, done);
+                KButton stop = Find<KButton>(control, "btnStop");
+                Assert.Equal("Stop", stop.Text);
+                stop.PerformClick();
+                Application.DoEvents();
+                Assert.Equal(1, clicked);
+            }
+        }
+
+        [Fact]
+        public void ProgressAllowCancelAndShowBarResizeIt()
+        {
+            ProgressControl control = new ProgressControl();
+            using (Form form = TestForms.Show(control))
+            {
+                KButton stop = Find<KButton>(control, "btnStop");
+                ProgressBar bar = Find<ProgressBar>(control, "jauge");
+                int height = control.Height, formHeight = form.Height;
+
+                control.AllowCancel = false;
+                control.AllowCancel = false;
+                Application.DoEvents();
+                Assert.False(control.AllowCancel);
+                Assert.Equal(height - stop.Height, control.Height);
+                Assert.Equal(formHeight - stop.Height, form.Height);
+                control.AllowCancel = true;
+                Assert.True(control.AllowCancel);
+                Assert.Equal(height, control.Height);
+
+                int stopTop = stop.Top;
+                control.ShowBar = false;
+                Application.DoEvents();
+                Assert.False(control.ShowBar);
+                Assert.Equal(height - bar.Height, control.Height);
+                Assert.Equal(stopTop - bar.Height, stop.Top);
+                control.ShowBar = true;
+                Assert.Equal(height, control.Height);
+                Assert.Equal(stopTop, stop.Top);
+            }
+        }
+
+        [Fact]
+        public void CheckExposuresButtonsRealEstateAndReport()
+        {
+            object old = SetRegistry("IsRealEstateMode", 1);
+            try
+            {
+                CheckExposuresControl control = new CheckExposuresControl();
+                using (Form form = TestForms.Show(control))
+                {
+                    Assert.True(control.IsRealEstate);
+                    Assert.Equal(new Size(680, 296), control.FullSize);
+                    // Built collapsed: the report is hidden, 80 shorter than the designer size.
+                    Assert.Equal(216, control.Height);
+
+                    int checks = 0, hides = 0;
+                    control.CheckExposureClick += (s, e) => checks++;
+                    control.HideReportClick += (s, e) => hides++;
+                    Find<KButton>(control, "btnCheckExposures").PerformClick();
+                    Assert.Equal(1, checks);
+
+                    Assert.Equal(80, control.ToggleExposuresInfo(true));
+                    Assert.Equal(0, control.ToggleExposuresInfo(true));
+                    Assert.Equal(296, control.Height);
+                    control.ExposureInfoHtmlText = "<html><body>3 exposures, 2 EV apart</body></html>";
+                    Application.DoEvents();
+                    Find<KButton>(control, "btnHideReport").PerformClick();
+                    Assert.Equal(1, hides);
+                    Assert.Equal(-80, control.ToggleExposuresInfo(false));
+
+                    Control check = Find<Control>(control, "chkDefaultToRE");
+                    int top = check.Top;
+                    Assert.Equal(-184, control.ToggleExposureOptions(false));
+                    Assert.Equal(-184, control.ToggleExposureOptions(false));
+                    Assert.Equal(216 - 184, control.Height);
+                    Assert.Equal(top - 184, check.Top);
+                    Assert.Equal(184, control.ToggleExposureOptions(true));
+                    Assert.Equal(216, control.Height);
+                    Assert.Equal(top, check.Top);
+                }
+                SetRegistry("IsRealEstateMode", 0);
+                Assert.False(new CheckExposuresControl().IsRealEstate);
+            }
+            finally
+            {
+                SetRegistry("IsRealEstateMode", old);
+            }
+        }
+
+        [Fact]
+        public void CheckExposuresSwallowsOnlyCtrlWheel()
+        {
+            CheckExposuresControl control = new CheckExposuresControl();
+            using (Form form = TestForms.Show(control))
+            {
+                Message ctrlWheel = Message.Create(control.Handle, 522, (IntPtr)((120 << 16) | 8), IntPtr.Zero);
+                Message wheel = Message.Create(control.Handle, 522, (IntPtr)(120 << 16), IntPtr.Zero);
+                Message other = Message.Create(control.Handle, 0x200, (IntPtr)8, IntPtr.Zero);
+                Assert.True(control.PreFilterMessage(ref ctrlWheel));
+                Assert.False(control.PreFilterMessage(ref wheel));
+                Assert.False(control.PreFilterMessage(ref other));
+            }
+        }
+    }
+}
