@@ -154,9 +154,15 @@ namespace ZaltaNix.Tests
                 using (Form form = TestForms.Show(control))
                 {
                     Assert.True(control.IsRealEstate);
-                    Assert.Equal(new Size(680, 296), control.FullSize);
-                    // Built collapsed: the report is hidden, 80 shorter than the designer size.
-                    Assert.Equal(216, control.Height);
+                    // Built collapsed: the report is hidden, shorter than the designer size by
+                    // the gap between report bottom and hide button (80 before scaling).
+                    Control web = Find<Control>(control, "webCheckPhotoResults");
+                    KButton hide = Find<KButton>(control, "btnHideReport");
+                    int gap = web.Bottom - hide.Top;
+                    int panel = Find<Panel>(control, "pnlCheckExposures").Height;
+                    Assert.True(gap > 0);
+                    Assert.Equal(control.FullSize.Height - gap, control.Height);
+                    int collapsed = control.Height;
 
                     int checks = 0, hides = 0;
                     control.CheckExposureClick += (s, e) => checks++;
@@ -164,23 +170,24 @@ namespace ZaltaNix.Tests
                     Find<KButton>(control, "btnCheckExposures").PerformClick();
                     Assert.Equal(1, checks);
 
-                    Assert.Equal(80, control.ToggleExposuresInfo(true));
+                    Assert.Equal(gap, control.ToggleExposuresInfo(true));
                     Assert.Equal(0, control.ToggleExposuresInfo(true));
-                    Assert.Equal(296, control.Height);
+                    Assert.Equal(control.FullSize.Height, control.Height);
+                    Assert.Equal(panel + gap, Find<Panel>(control, "pnlCheckExposures").Height);
                     control.ExposureInfoHtmlText = "<html><body>3 exposures, 2 EV apart</body></html>";
                     Application.DoEvents();
-                    Find<KButton>(control, "btnHideReport").PerformClick();
+                    hide.PerformClick();
                     Assert.Equal(1, hides);
-                    Assert.Equal(-80, control.ToggleExposuresInfo(false));
+                    Assert.Equal(-gap, control.ToggleExposuresInfo(false));
 
                     Control check = Find<Control>(control, "chkDefaultToRE");
                     int top = check.Top;
-                    Assert.Equal(-184, control.ToggleExposureOptions(false));
-                    Assert.Equal(-184, control.ToggleExposureOptions(false));
-                    Assert.Equal(216 - 184, control.Height);
-                    Assert.Equal(top - 184, check.Top);
-                    Assert.Equal(184, control.ToggleExposureOptions(true));
-                    Assert.Equal(216, control.Height);
+                    Assert.Equal(-panel, control.ToggleExposureOptions(false));
+                    Assert.Equal(-panel, control.ToggleExposureOptions(false));
+                    Assert.Equal(collapsed - panel, control.Height);
+                    Assert.Equal(top - panel, check.Top);
+                    Assert.Equal(panel, control.ToggleExposureOptions(true));
+                    Assert.Equal(collapsed, control.Height);
                     Assert.Equal(top, check.Top);
                 }
                 SetRegistry("IsRealEstateMode", 0);
