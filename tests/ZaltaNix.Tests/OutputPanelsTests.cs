@@ -190,6 +190,8 @@ namespace ZaltaNix.Tests
                     Assert.Equal(collapsed, control.Height);
                     Assert.Equal(top, check.Top);
                 }
+                // Loading registered it for the whole application; later tests must not see it.
+                Application.RemoveMessageFilter(control);
                 SetRegistry("IsRealEstateMode", 0);
                 Assert.False(new CheckExposuresControl().IsRealEstate);
             }
@@ -212,6 +214,7 @@ namespace ZaltaNix.Tests
                 Assert.False(control.PreFilterMessage(ref wheel));
                 Assert.False(control.PreFilterMessage(ref other));
             }
+            Application.RemoveMessageFilter(control);
         }
     }
 }
