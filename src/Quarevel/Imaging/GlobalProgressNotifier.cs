@@ -18,9 +18,7 @@ namespace Quarevel.Imaging
 
         public void SetTaskProgress(object task, int progress, int total)
         {
-            lock (this.tasks) {
-                this.tasks[task] = new int[] { progress, total };
-            }
+            this.tasks[task] = new int[] { progress, total };
         }
     }
 }
