@@ -599,7 +599,7 @@ namespace ZaltaNix
 			this.dgrImages.RowHeadersDefaultCellStyle.ForeColor = this.dgrImages.DefaultCellStyle.ForeColor = QuarevelConstants.ColorForeDark;
 
 			int checkBoxColumnWidth = singleImage ? 0 : (int) (64 * GraphicsUtils.DpiRatioX);
-			dgrImages.Columns[colCheckBox.ColumnName].Width = checkBoxColumnWidth;
+			dgrImages.Columns[colCheckBox.ColumnName].Width = Math.Max(checkBoxColumnWidth, dgrImages.Columns[colCheckBox.ColumnName].MinimumWidth);
 			dgrImages.Columns[colCheckBox.ColumnName].Visible = checkBoxColumnWidth > 0;
 			dgrImages.Columns[colImage.ColumnName].Width = heightLongestImage;
 			dgrImages.Columns[colImage.ColumnName].ReadOnly = true;
@@ -609,17 +609,17 @@ namespace ZaltaNix
 
 			// The EXIF column is hidden when the exposures are only estimates.
 			int exifWidth = this.exposureInvalidType != EExposureInfo.HasEstimatedData ? (int) (156f * GraphicsUtils.DpiRatioX) : 0;
-			dgrImages.Columns[colReadFromExif.ColumnName].Width = exifWidth;
+			dgrImages.Columns[colReadFromExif.ColumnName].Width = Math.Max(exifWidth, dgrImages.Columns[colReadFromExif.ColumnName].MinimumWidth);
 			dgrImages.Columns[colReadFromExif.ColumnName].Visible = exifWidth > 0;
 
 			// The EV column is shown only for the multi-photo cases. It is wider when values are
 			// estimated, and read-only when the EXIF data is valid.
 			int evWidth = (int) ((this.loadCaseUI < ESourceChooserFormCase.ImagesNotSelected ? 0 : (this.exposureInvalidType != EExposureInfo.HasEstimatedData ? 78 : 122)) * GraphicsUtils.DpiRatioX);
-			dgrImages.Columns[colEV.ColumnName].Width = evWidth;
+			dgrImages.Columns[colEV.ColumnName].Width = Math.Max(evWidth, dgrImages.Columns[colEV.ColumnName].MinimumWidth);
 			dgrImages.Columns[colEV.ColumnName].Visible = evWidth > 0;
 			dgrImages.Columns[colEV.ColumnName].ReadOnly = exposureInvalidType == EExposureInfo.Valid;
 
-			dgrImages.Columns[colOrder.ColumnName].Width = 0;
+			dgrImages.Columns[colOrder.ColumnName].Width = dgrImages.Columns[colOrder.ColumnName].MinimumWidth;
 			dgrImages.Columns[colOrder.ColumnName].Visible = false;			
 
 			// The file name column takes whatever width the other columns leave, then fills any
@@ -889,7 +889,7 @@ namespace ZaltaNix
 			int[] exifBuffer = photo.ExifBuffer;
 
 			// Exposure time
-			if (exifBuffer[(int) EExifType.ExposureTimeDenominator] > 0 && exifBuffer[(int) EExifType.ExposureTimeNumerator] > 1)
+			if (exifBuffer[(int) EExifType.ExposureTimeDenominator] > 0 && exifBuffer[(int) EExifType.ExposureTimeNumerator] > 0)
 			{
 				int num = exifBuffer[(int) EExifType.ExposureTimeNumerator];
 				int den = exifBuffer[(int) EExifType.ExposureTimeDenominator];
@@ -934,7 +934,7 @@ namespace ZaltaNix
 				else
 				{
 					num += 0.5f;
-					fnumber = num.ToString("0");
+					fnumber = ((int) num).ToString();
 				}
 			}
 
