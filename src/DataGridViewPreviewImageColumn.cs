@@ -1,3 +1,4 @@
+using System.ComponentModel;
 using System.Drawing;
 using System.Windows.Forms;
 
@@ -39,6 +40,15 @@ namespace ZaltaNix
 
 		private class PreviewImageCell : DataGridViewImageCell
 		{
+			/// <summary>
+			/// The thumbnail itself, or null for a row without one.
+			/// </summary>
+			protected override object GetFormattedValue(object value, int rowIndex, ref DataGridViewCellStyle cellStyle,
+				TypeConverter valueTypeConverter, TypeConverter formattedValueTypeConverter, DataGridViewDataErrorContexts context)
+			{
+				return value as Image;
+			}
+
 			protected override void Paint(Graphics graphics, Rectangle clipBounds, Rectangle cellBounds, int rowIndex,
 				DataGridViewElementStates cellState, object value, object formattedValue, string errorText,
 				DataGridViewCellStyle cellStyle, DataGridViewAdvancedBorderStyle advancedBorderStyle, DataGridViewPaintParts paintParts)

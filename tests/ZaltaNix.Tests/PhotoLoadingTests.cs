@@ -172,6 +172,26 @@ namespace ZaltaNix.Tests
         }
 
         [Fact]
+        public void ARawFileIsNotDecodedAndGetsNoThumbnail()
+        {
+            PhotosListView view = ShowList();
+            string file = Path.Combine(dir, "shot.dng");
+            using (Bitmap bitmap = new Bitmap(40, 30, PixelFormat.Format24bppRgb))
+            {
+                // A TIFF structure, as TIFF-based raw files have.
+                bitmap.Save(file, ImageFormat.Tiff);
+            }
+
+            Assert.Equal(ESourceChooserFormCase.LdrSingle, view.LoadPhotos(new[] { file }));
+            Application.DoEvents();
+
+            Assert.Equal(new Size(40, 30), view.AllLoadedPhotos[0].Size);
+            Assert.True(view.IsSingleRaw);
+            Assert.True(view.ThumbnailsCouldNotBeLoaded);
+            Assert.IsType<DBNull>(Find<DataGridView>(view, "dgrImages").Rows[0].Cells["Image"].Value);
+        }
+
+        [Fact]
         public void BracketedJpegsAreAMultiExposureSequenceWithTheirExifText()
         {
             PhotosListView view = ShowList();
