@@ -1,7 +1,6 @@
 using System;
 using System.Drawing;
 using System.Globalization;
-using System.Reflection;
 using System.Threading;
 using System.Windows.Forms;
 using Quarevel.Imaging.Processing.Settings;
@@ -95,13 +94,10 @@ namespace ZaltaNix.Tests
             using (Form form = TestForms.Show(label, panel))
             {
                 label.SetHelpHandlers(panel, tip);
-                MethodInfo hover = typeof(Control).GetMethod("OnMouseHover", BindingFlags.Instance | BindingFlags.NonPublic);
-
-                hover.Invoke(plain, new object[] { EventArgs.Empty });
+                ControlInput.Raise(plain, "OnMouseHover", EventArgs.Empty);
                 Assert.Equal("", label.Text);
 
-                hover.Invoke(helped, new object[] { EventArgs.Empty });
-                Application.DoEvents();
+                ControlInput.Raise(helped, "OnMouseHover", EventArgs.Empty);
                 Assert.Equal(text, label.Text);
                 Assert.True(label.Font.Size < 12f);
                 using (Graphics g = label.CreateGraphics())

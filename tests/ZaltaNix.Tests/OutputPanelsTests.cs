@@ -2,7 +2,6 @@ using System;
 using System.Drawing;
 using System.Threading;
 using System.Windows.Forms;
-using Microsoft.Win32;
 using Quarevel.Misc;
 using Xunit;
 
@@ -10,42 +9,16 @@ namespace ZaltaNix.Tests
 {
     public class OutputPanelsTests
     {
-        /// <summary>
-        /// Sets a value under the program's registry key and gives back what was there, so that
-        /// a test can put it back.
-        /// </summary>
-        internal static object SetRegistry(string name, object value)
-        {
-            using (RegistryKey key = Registry.CurrentUser.CreateSubKey(RegistryAccess.SettingsKey))
-            {
-                object old = key.GetValue(name);
-                if (value == null)
-                {
-                    key.DeleteValue(name, false);
-                }
-                else
-                {
-                    key.SetValue(name, value);
-                }
-                return old;
-            }
-        }
-
-        private static T Find<T>(Control parent, string name) where T : Control
-        {
-            return (T)parent.Controls.Find(name, true)[0];
-        }
-
         [Fact]
         public void SaveSettingsShowsAndWritesTheSetting()
         {
-            object old = SetRegistry("SaveSettingsWithImage", 0);
+            object old = TestForms.SetRegistry("SaveSettingsWithImage", 0);
             try
             {
                 SaveSettingsControl control = new SaveSettingsControl();
                 using (Form form = TestForms.Show(control))
                 {
-                    CheckBox box = Find<CheckBox>(control, "chkSaveSettings");
+                    CheckBox box = TestForms.Find<CheckBox>(control, "chkSaveSettings");
                     Assert.False(box.Checked);
                     Assert.Equal("Save the settings with the image", box.Text);
                     box.Checked = true;
@@ -57,7 +30,7 @@ namespace ZaltaNix.Tests
             }
             finally
             {
-                SetRegistry("SaveSettingsWithImage", old);
+                TestForms.SetRegistry("SaveSettingsWithImage", old);
             }
         }
 
@@ -67,8 +40,8 @@ namespace ZaltaNix.Tests
             ProgressControl control = new ProgressControl();
             using (Form form = TestForms.Show(control))
             {
-                Label label = Find<Label>(control, "lblDetails");
-                ProgressBar bar = Find<ProgressBar>(control, "jauge");
+                Label label = TestForms.Find<Label>(control, "lblDetails");
+                ProgressBar bar = TestForms.Find<ProgressBar>(control, "jauge");
                 int height = control.Height;
                 int labelHeight = label.Height;
                 string text = "Aligning the exposures and merging them into one image, please wait while this is done";
@@ -104,7 +77,7 @@ namespace ZaltaNix.Tests
                 Assert.Equal(0, done);
                 control.Notifier.StopProgress();
                 Assert.Equal(1, done);
-                KButton stop = Find<KButton>(control, "btnStop");
+                KButton stop = TestForms.Find<KButton>(control, "btnStop");
                 Assert.Equal("Stop", stop.Text);
                 stop.PerformClick();
                 Application.DoEvents();
@@ -118,8 +91,8 @@ namespace ZaltaNix.Tests
             ProgressControl control = new ProgressControl();
             using (Form form = TestForms.Show(control))
             {
-                KButton stop = Find<KButton>(control, "btnStop");
-                ProgressBar bar = Find<ProgressBar>(control, "jauge");
+                KButton stop = TestForms.Find<KButton>(control, "btnStop");
+                ProgressBar bar = TestForms.Find<ProgressBar>(control, "jauge");
                 int height = control.Height, formHeight = form.Height;
 
                 control.AllowCancel = false;
@@ -147,7 +120,7 @@ namespace ZaltaNix.Tests
         [Fact]
         public void CheckExposuresButtonsRealEstateAndReport()
         {
-            object old = SetRegistry("IsRealEstateMode", 1);
+            object old = TestForms.SetRegistry("IsRealEstateMode", 1);
             try
             {
                 CheckExposuresControl control = new CheckExposuresControl();
@@ -156,10 +129,10 @@ namespace ZaltaNix.Tests
                     Assert.True(control.IsRealEstate);
                     // Built collapsed: the report is hidden, shorter than the designer size by
                     // the gap between report bottom and hide button (80 before scaling).
-                    Control web = Find<Control>(control, "webCheckPhotoResults");
-                    KButton hide = Find<KButton>(control, "btnHideReport");
+                    Control web = TestForms.Find<Control>(control, "webCheckPhotoResults");
+                    KButton hide = TestForms.Find<KButton>(control, "btnHideReport");
                     int gap = web.Bottom - hide.Top;
-                    int panel = Find<Panel>(control, "pnlCheckExposures").Height;
+                    int panel = TestForms.Find<Panel>(control, "pnlCheckExposures").Height;
                     Assert.True(gap > 0);
                     Assert.Equal(control.FullSize.Height - gap, control.Height);
                     int collapsed = control.Height;
@@ -167,20 +140,20 @@ namespace ZaltaNix.Tests
                     int checks = 0, hides = 0;
                     control.CheckExposureClick += (s, e) => checks++;
                     control.HideReportClick += (s, e) => hides++;
-                    Find<KButton>(control, "btnCheckExposures").PerformClick();
+                    TestForms.Find<KButton>(control, "btnCheckExposures").PerformClick();
                     Assert.Equal(1, checks);
 
                     Assert.Equal(gap, control.ToggleExposuresInfo(true));
                     Assert.Equal(0, control.ToggleExposuresInfo(true));
                     Assert.Equal(control.FullSize.Height, control.Height);
-                    Assert.Equal(panel + gap, Find<Panel>(control, "pnlCheckExposures").Height);
+                    Assert.Equal(panel + gap, TestForms.Find<Panel>(control, "pnlCheckExposures").Height);
                     control.ExposureInfoHtmlText = "<html><body>3 exposures, 2 EV apart</body></html>";
                     Application.DoEvents();
                     hide.PerformClick();
                     Assert.Equal(1, hides);
                     Assert.Equal(-gap, control.ToggleExposuresInfo(false));
 
-                    Control check = Find<Control>(control, "chkDefaultToRE");
+                    Control check = TestForms.Find<Control>(control, "chkDefaultToRE");
                     int top = check.Top;
                     Assert.Equal(-panel, control.ToggleExposureOptions(false));
                     Assert.Equal(-panel, control.ToggleExposureOptions(false));
@@ -192,12 +165,12 @@ namespace ZaltaNix.Tests
                 }
                 // Loading registered it for the whole application; later tests must not see it.
                 Application.RemoveMessageFilter(control);
-                SetRegistry("IsRealEstateMode", 0);
+                TestForms.SetRegistry("IsRealEstateMode", 0);
                 Assert.False(new CheckExposuresControl().IsRealEstate);
             }
             finally
             {
-                SetRegistry("IsRealEstateMode", old);
+                TestForms.SetRegistry("IsRealEstateMode", old);
             }
         }
 

@@ -4,7 +4,6 @@ using System.Drawing;
 using System.Drawing.Imaging;
 using System.IO;
 using System.Linq;
-using System.Reflection;
 using System.Text;
 using System.Windows.Forms;
 using Quarevel.Imaging;
@@ -115,11 +114,6 @@ namespace ZaltaNix.Tests
             return view;
         }
 
-        private static T Find<T>(Control parent, string name) where T : Control
-        {
-            return (T) parent.Controls.Find(name, true)[0];
-        }
-
         private static string[] Column(DataGridView grid, string column)
         {
             return grid.Rows.Cast<DataGridViewRow>().Select(r => r.Cells[column].FormattedValue.ToString()).ToArray();
@@ -134,7 +128,7 @@ namespace ZaltaNix.Tests
             string[] files = { WriteJpeg("dark.jpg", 40), WriteJpeg("bright.jpg", 200), WriteJpeg("mid.jpg", 100) };
             Assert.Equal(ESourceChooserFormCase.ImagesNotSelected, view.LoadPhotos(files));
             Application.DoEvents();
-            grid = Find<DataGridView>(view, "dgrImages");
+            grid = TestForms.Find<DataGridView>(view, "dgrImages");
             return view;
         }
 
@@ -148,7 +142,7 @@ namespace ZaltaNix.Tests
             Assert.Equal(ESourceChooserFormCase.LdrSingle, view.LoadPhotos(new[] { file }));
             Application.DoEvents();
 
-            DataGridView grid = Find<DataGridView>(view, "dgrImages");
+            DataGridView grid = TestForms.Find<DataGridView>(view, "dgrImages");
             Bitmap shown = (Bitmap) grid.Rows[0].Cells["Image"].Value;
             Assert.Equal(new Size(32, 24), shown.Size);
             Assert.True(shown.GetPixel(4, 12).R > 200 && shown.GetPixel(28, 12).B > 200);
@@ -165,7 +159,7 @@ namespace ZaltaNix.Tests
             Application.DoEvents();
 
             Assert.Equal(32, view.AllLoadedPhotos[0].BitsPerSample);
-            Bitmap shown = (Bitmap) Find<DataGridView>(view, "dgrImages").Rows[0].Cells["Image"].Value;
+            Bitmap shown = (Bitmap) TestForms.Find<DataGridView>(view, "dgrImages").Rows[0].Cells["Image"].Value;
             Assert.Equal(new Size(8, 2), shown.Size);
             Color pixel = shown.GetPixel(7, 1);
             Assert.Equal(new[] { 255, 128, 64 }, new int[] { pixel.R, pixel.G, pixel.B });
@@ -188,7 +182,7 @@ namespace ZaltaNix.Tests
             Assert.Equal(new Size(40, 30), view.AllLoadedPhotos[0].Size);
             Assert.True(view.IsSingleRaw);
             Assert.True(view.ThumbnailsCouldNotBeLoaded);
-            Assert.IsType<DBNull>(Find<DataGridView>(view, "dgrImages").Rows[0].Cells["Image"].Value);
+            Assert.IsType<DBNull>(TestForms.Find<DataGridView>(view, "dgrImages").Rows[0].Cells["Image"].Value);
         }
 
         [Fact]
@@ -205,7 +199,7 @@ namespace ZaltaNix.Tests
             Assert.Equal(ESourceChooserFormCase.MultiExpoSequence, view.LoadPhotos(files));
             Application.DoEvents();
 
-            DataGridView grid = Find<DataGridView>(view, "dgrImages");
+            DataGridView grid = TestForms.Find<DataGridView>(view, "dgrImages");
             Assert.Equal(3, grid.Rows.Count);
             Assert.All(grid.Rows.Cast<DataGridViewRow>(), r => Assert.IsType<Bitmap>(r.Cells["Image"].Value));
             // Sorted by estimated exposure, brightest first.
@@ -216,8 +210,8 @@ namespace ZaltaNix.Tests
             Assert.Equal("0.00", evs[1]);
             Assert.StartsWith("-", evs[2]);
             Assert.True(grid.Columns["EV"].ReadOnly);
-            Assert.True(Find<Panel>(view, "pnlInfoCheckedPhotos").Visible);
-            Assert.False(Find<Panel>(view, "panelBottom").Visible);
+            Assert.True(TestForms.Find<Panel>(view, "pnlInfoCheckedPhotos").Visible);
+            Assert.False(TestForms.Find<Panel>(view, "panelBottom").Visible);
         }
 
         [Fact]
@@ -231,8 +225,8 @@ namespace ZaltaNix.Tests
             Assert.True(evs[0] > 1 && evs[1] == 0 && evs[2] < -1);
             Assert.False(grid.Columns["Exposure"].Visible);
             Assert.False(grid.Columns["EV"].ReadOnly);
-            Assert.Equal(LocalText.TextEntryEVFormMissingMetadata, Find<Label>(view, "lblNoDetection").Text);
-            Assert.True(Find<Panel>(view, "panelBottom").Visible);
+            Assert.Equal(LocalText.TextEntryEVFormMissingMetadata, TestForms.Find<Label>(view, "lblNoDetection").Text);
+            Assert.True(TestForms.Find<Panel>(view, "panelBottom").Visible);
         }
 
         [Fact]
@@ -250,8 +244,8 @@ namespace ZaltaNix.Tests
             Assert.Equal(ESourceChooserFormCase.ImagesNotSelected, view.LoadPhotos(files));
             Application.DoEvents();
 
-            Assert.Contains(" three ", Find<Label>(view, "lblNoDetection").Text);
-            Assert.True(Find<DataGridView>(view, "dgrImages").Columns["Exposure"].Visible);
+            Assert.Contains(" three ", TestForms.Find<Label>(view, "lblNoDetection").Text);
+            Assert.True(TestForms.Find<DataGridView>(view, "dgrImages").Columns["Exposure"].Visible);
         }
 
         [Fact]
@@ -271,7 +265,7 @@ namespace ZaltaNix.Tests
         {
             DataGridView grid;
             PhotosListView view = LoadUnknownExposures(out grid);
-            Label note = Find<Label>(view, "lblnfoCheckedPhotos1");
+            Label note = TestForms.Find<Label>(view, "lblnfoCheckedPhotos1");
             int changes = 0;
             view.CheckStateChanged += (s, e) => changes++;
             Action<int, bool> check = (row, value) =>
@@ -280,8 +274,7 @@ namespace ZaltaNix.Tests
                 grid.BeginEdit(true);
                 ((IDataGridViewEditingCell) grid.CurrentCell).EditingCellFormattedValue = value;
                 // What NotifyCurrentCellDirty raises in .NET; Mono's raises nothing.
-                typeof(DataGridView).GetMethod("OnCurrentCellDirtyStateChanged", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(grid, new object[] { EventArgs.Empty });
-                Application.DoEvents();
+                ControlInput.Raise(grid, "OnCurrentCellDirtyStateChanged", EventArgs.Empty);
             };
 
             check(0, false);
@@ -307,7 +300,7 @@ namespace ZaltaNix.Tests
             DataGridView grid;
             PhotosListView view = LoadUnknownExposures(out grid);
             string[] estimates = Column(grid, "EV");
-            ComboBox spacing = Find<ComboBox>(view, "cbxSpacing");
+            ComboBox spacing = TestForms.Find<ComboBox>(view, "cbxSpacing");
 
             spacing.SelectedIndex = 7;
             Assert.Equal(new[] { "+2.00", "0.00", "-2.00" }, Column(grid, "EV"));
@@ -334,9 +327,9 @@ namespace ZaltaNix.Tests
         {
             ImagePreviewUserControl preview = new ImagePreviewUserControl();
             form = TestForms.Show(preview);
-            PictureBox box = Find<PictureBox>(preview, "imgPreview");
-            Label depth = Find<Label>(preview, "lblPixelDepth");
-            Label resolution = Find<Label>(preview, "lblResolution");
+            PictureBox box = TestForms.Find<PictureBox>(preview, "imgPreview");
+            Label depth = TestForms.Find<Label>(preview, "lblPixelDepth");
+            Label resolution = TestForms.Find<Label>(preview, "lblResolution");
 
             // Turned a quarter clockwise by orientation 6: the red left half of the thumbnail comes on top.
             byte[] thumb = Jpeg(160, 120, Color.Red, Color.Blue);

@@ -17,7 +17,7 @@ namespace ZaltaNix.Tests
 
         public ResizeControlTests()
         {
-            this.saved = Names.Select(n => OutputPanelsTests.SetRegistry(n, 0)).ToArray();
+            this.saved = Names.Select(n => TestForms.SetRegistry(n, 0)).ToArray();
             Thread.CurrentThread.CurrentUICulture = new CultureInfo("en-US");
         }
 
@@ -25,7 +25,7 @@ namespace ZaltaNix.Tests
         {
             for (int i = 0; i < Names.Length; i++)
             {
-                OutputPanelsTests.SetRegistry(Names[i], this.saved[i]);
+                TestForms.SetRegistry(Names[i], this.saved[i]);
             }
             Thread.CurrentThread.CurrentUICulture = this.culture;
             ResizeControl.CustomResizeHandler = null;
@@ -68,7 +68,7 @@ namespace ZaltaNix.Tests
                 Offered(new Size(2000, 3000), out texts));
 
             // Real-estate mode adds the two MLS sizes for 4:3 images on an English UI only.
-            OutputPanelsTests.SetRegistry("IsRealEstateMode", 1);
+            TestForms.SetRegistry("IsRealEstateMode", 1);
             Assert.Equal(new[] { new Size(1600, 1200), new Size(800, 600), new Size(1000, 750), new Size(640, 480), new Size(1024, 768), new Size(800, 600) },
                 Offered(new Size(1600, 1200), out texts));
             Assert.Equal("MLS high resolution", texts[2]);

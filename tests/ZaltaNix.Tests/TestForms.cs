@@ -1,5 +1,7 @@
 using System.Drawing;
 using System.Windows.Forms;
+using Microsoft.Win32;
+using Quarevel.Misc;
 
 namespace ZaltaNix.Tests
 {
@@ -15,6 +17,35 @@ namespace ZaltaNix.Tests
             form.Show();
             Application.DoEvents();
             return form;
+        }
+
+        /// <summary>
+        /// The control of that name among the parent's descendants.
+        /// </summary>
+        public static T Find<T>(Control parent, string name) where T : Control
+        {
+            return (T)parent.Controls.Find(name, true)[0];
+        }
+
+        /// <summary>
+        /// Sets a value under the program's registry key (null deletes it) and gives back what was
+        /// there, so that a test can put it back.
+        /// </summary>
+        public static object SetRegistry(string name, object value)
+        {
+            using (RegistryKey key = Registry.CurrentUser.CreateSubKey(RegistryAccess.SettingsKey))
+            {
+                object old = key.GetValue(name);
+                if (value == null)
+                {
+                    key.DeleteValue(name, false);
+                }
+                else
+                {
+                    key.SetValue(name, value);
+                }
+                return old;
+            }
         }
 
         /// <summary>

@@ -9,10 +9,6 @@ namespace ZaltaNix.Tests
 {
     public class ToneMappingTests
     {
-        private static T Find<T>(Control root, string name) where T : Control
-        {
-            return (T)root.Controls.Find(name, true)[0];
-        }
 
         /// <summary>
         /// Opens the protected clip conversions of ToneMappingControl for a chosen method.
@@ -53,9 +49,9 @@ namespace ZaltaNix.Tests
             ToneCompressorControl tc = new ToneCompressorControl();
             using (Form form = TestForms.Show(tc))
             {
-                KSlider contrast = Find<KSlider>(tc, "sldContrastTC");
-                KSlider white = Find<KSlider>(tc, "sldWhitePointTC");
-                KSlider black = Find<KSlider>(tc, "sldBlackPointTC");
+                KSlider contrast = TestForms.Find<KSlider>(tc, "sldContrastTC");
+                KSlider white = TestForms.Find<KSlider>(tc, "sldWhitePointTC");
+                KSlider black = TestForms.Find<KSlider>(tc, "sldBlackPointTC");
                 // The default white point 0.0025 shows as 50, as the comments state.
                 Assert.Equal(50f, white.CurrentValue);
                 Assert.Equal(20f, black.CurrentValue);
@@ -77,7 +73,7 @@ namespace ZaltaNix.Tests
                 other.Compression = -2f;
                 tc.CurrentSettings = other;
                 Assert.Equal(30f, white.CurrentValue);
-                Assert.Equal(-2f, Find<KSlider>(tc, "sldTonalRangeTC").CurrentValue);
+                Assert.Equal(-2f, TestForms.Find<KSlider>(tc, "sldTonalRangeTC").CurrentValue);
 
                 tc.Reset();
                 Assert.Equal(0.0025f, other.WhitePoint);
@@ -93,8 +89,8 @@ namespace ZaltaNix.Tests
             ToneCompressorControl tc = new ToneCompressorControl();
             using (Form form = TestForms.Show(tc))
             {
-                Panel main = Find<Panel>(tc, "panelMainTC");
-                Control histogram = Find<Control>(tc, "panelHistogramTC");
+                Panel main = TestForms.Find<Panel>(tc, "panelMainTC");
+                Control histogram = TestForms.Find<Control>(tc, "panelHistogramTC");
                 int top = main.Top, height = tc.Height;
                 tc.ShowHistogram = false;
                 Application.DoEvents();
@@ -110,10 +106,10 @@ namespace ZaltaNix.Tests
             ToneCompressorControl first = new ToneCompressorControl(true);
             using (Form form = TestForms.Show(first))
             {
-                Find<KSlider>(first, "sldContrastTC").SetValue(4f);
+                TestForms.Find<KSlider>(first, "sldContrastTC").SetValue(4f);
                 ToneCompressorControl second = new ToneCompressorControl(true);
                 Assert.Equal(4f, second.CurrentSettings.Contrast);
-                Assert.Equal(4f, Find<KSlider>(second, "sldContrastTC").CurrentValue);
+                Assert.Equal(4f, TestForms.Find<KSlider>(second, "sldContrastTC").CurrentValue);
                 Assert.Equal(0f, new ToneCompressorControl(false).CurrentSettings.Contrast);
                 DetailsEnhancerControl de = new DetailsEnhancerControl(true, EHdrDocumentType.Ldr);
                 Assert.Equal(new ToneMappingSettings(EToneMappingMethod.DetailsEnhancer, XmpSettings.ESettingsType.Default).Strength, de.CurrentSettings.Strength);
@@ -139,8 +135,8 @@ namespace ZaltaNix.Tests
             using (Form form = TestForms.Show(de))
             {
                 ToneMappingSettings defaults = new ToneMappingSettings(EToneMappingMethod.DetailsEnhancer, XmpSettings.ESettingsType.Default);
-                KSlider strength = Find<KSlider>(de, "sldStrengthDE");
-                KSlider white = Find<KSlider>(de, "sldWhitePointDE");
+                KSlider strength = TestForms.Find<KSlider>(de, "sldStrengthDE");
+                KSlider white = TestForms.Find<KSlider>(de, "sldWhitePointDE");
                 Assert.Equal(defaults.Strength, strength.CurrentValue);
                 // 0.3 raised to the details enhancer's power is 0.025, so slider 30 is clip 0.25.
                 Assert.Equal(30f, white.CurrentValue, 3);
@@ -152,12 +148,12 @@ namespace ZaltaNix.Tests
                 Assert.Equal(55f, de.CurrentSettings.Strength);
                 Assert.Equal(10f * (float)System.Math.Pow(0.6, System.Math.Log(0.025) / System.Math.Log(0.3)), de.CurrentSettings.WhitePoint, 4);
 
-                Find<CheckBox>(de, "chkIsPano360").Checked = true;
+                TestForms.Find<CheckBox>(de, "chkIsPano360").Checked = true;
                 Assert.True(de.CurrentSettings.IsPano360);
                 de.SetIsPanoEnability(false);
                 Assert.False(de.CurrentSettings.IsPano360);
 
-                KButton high = Find<KButton>(de.LightingAdjustmentsControl, "btnHigh");
+                KButton high = TestForms.Find<KButton>(de.LightingAdjustmentsControl, "btnHigh");
                 high.PerformClick();
                 Application.DoEvents();
                 Assert.Equal(1f, de.CurrentSettings.LightSmoothing);
@@ -170,7 +166,7 @@ namespace ZaltaNix.Tests
 
                 de.CurrentSettings.Luminosity = 2f;
                 de.CurrentSettings = de.CurrentSettings;
-                Assert.Equal(2f, Find<KSlider>(de, "sldLuminosityDE").CurrentValue);
+                Assert.Equal(2f, TestForms.Find<KSlider>(de, "sldLuminosityDE").CurrentValue);
                 de.Reset();
                 Assert.Equal(defaults.Strength, strength.CurrentValue);
                 Assert.Equal(defaults.IsSmoothingLight, de.CurrentSettings.IsSmoothingLight);
@@ -188,7 +184,7 @@ namespace ZaltaNix.Tests
                 DetailsEnhancerControl de = new DetailsEnhancerControl();
                 using (Form form = TestForms.Show(de))
                 {
-                    DisclosureControl dcl = Find<DisclosureControl>(de, "dclAdvancedSettings");
+                    DisclosureControl dcl = TestForms.Find<DisclosureControl>(de, "dclAdvancedSettings");
                     KButton button = dcl.Controls.OfType<KButton>().Single();
                     int events = 0;
                     de.ExpandedStateChanged += delegate { events++; };
@@ -204,7 +200,7 @@ namespace ZaltaNix.Tests
                     Assert.Equal(1, events);
 
                     DetailsEnhancerControl reopened = new DetailsEnhancerControl();
-                    Assert.True(Find<DisclosureControl>(reopened, "dclAdvancedSettings").Expanded);
+                    Assert.True(TestForms.Find<DisclosureControl>(reopened, "dclAdvancedSettings").Expanded);
 
                     button.PerformClick();
                     Application.DoEvents();
@@ -231,12 +227,12 @@ namespace ZaltaNix.Tests
                 string[] buttons = { "btnMin", "btnLow", "btnMid", "btnHigh", "btnMax" };
                 for (int i = 0; i < buttons.Length; i++)
                 {
-                    KButton button = Find<KButton>(light, buttons[i]);
+                    KButton button = TestForms.Find<KButton>(light, buttons[i]);
                     button.PerformClick();
                     Application.DoEvents();
                     Assert.Equal(4 - i, light.LightSmoothing);
                     Assert.Same(button, light.SelectedPushButton);
-                    Assert.Single(buttons.Where(b => Find<KButton>(light, b).IsSelectePushButton));
+                    Assert.Single(buttons.Where(b => TestForms.Find<KButton>(light, b).IsSelectePushButton));
                     Assert.Equal(i + 1, changed);
                 }
                 // Setting the level from code raises nothing.
@@ -244,12 +240,12 @@ namespace ZaltaNix.Tests
                 Assert.Equal(2, light.LightSmoothing);
                 Assert.Equal(5, changed);
 
-                Find<CheckBox>(light, "chkPresetsMode").Checked = false;
+                TestForms.Find<CheckBox>(light, "chkPresetsMode").Checked = false;
                 Application.DoEvents();
                 Assert.Equal(6, changed);
                 Assert.False(light.IsPreset);
                 Assert.True(light.SmoothingSlider.Visible);
-                Assert.False(Find<Panel>(light, "pnlButtons").Visible);
+                Assert.False(TestForms.Find<Panel>(light, "pnlButtons").Visible);
                 float moved = float.NaN;
                 light.SliderValueChanged += delegate (object s, SliderArgs a) { moved = light.SmoothingSlider.CurrentValue; };
                 light.SmoothingSlider.SetValue(4f);
@@ -267,10 +263,10 @@ namespace ZaltaNix.Tests
                 colors.Top = tc.Bottom;
                 tc.CurrentSettings.SetGivenColorBrightness(ESettingsColorNames.Red, 2f);
                 colors.SettingsGetter = () => tc;
-                ComboBox list = Find<ComboBox>(colors, "cbxColorsList");
-                KSlider brightness = Find<KSlider>(colors, "sldBrightness");
-                KSlider temperature = Find<KSlider>(colors, "sldTemperature");
-                KSlider saturation = Find<KSlider>(colors, "sldSaturation");
+                ComboBox list = TestForms.Find<ComboBox>(colors, "cbxColorsList");
+                KSlider brightness = TestForms.Find<KSlider>(colors, "sldBrightness");
+                KSlider temperature = TestForms.Find<KSlider>(colors, "sldTemperature");
+                KSlider saturation = TestForms.Find<KSlider>(colors, "sldSaturation");
                 Assert.Equal("All", list.Items[0]);
                 Assert.Equal("Red *", list.Items[1]);
                 Assert.Equal("Orange", list.Items[2]);
@@ -294,7 +290,7 @@ namespace ZaltaNix.Tests
                 Assert.Equal(temperatureText, temperature.Text);
                 Assert.Equal(0f, saturation.CurrentValue);
 
-                Find<KButton>(colors, "btnReset").PerformClick();
+                TestForms.Find<KButton>(colors, "btnReset").PerformClick();
                 Application.DoEvents();
                 Assert.Equal(2, changed);
                 Assert.Equal(0.0, tc.CurrentSettings.GetGivenColorBrightness(ESettingsColorNames.Red));
@@ -302,7 +298,7 @@ namespace ZaltaNix.Tests
 
                 int brush = 0;
                 colors.ShowBrushToolButtonClicked += delegate { brush++; };
-                Find<KButton>(colors, "btnShowBrushDialog").PerformClick();
+                TestForms.Find<KButton>(colors, "btnShowBrushDialog").PerformClick();
                 Assert.Equal(1, brush);
             }
         }

@@ -3,7 +3,6 @@ using System.Drawing;
 using System.Globalization;
 using System.Threading;
 using System.Windows.Forms;
-using Microsoft.Win32;
 using Quarevel.Misc;
 using Xunit;
 using ZaltaNix.Utils;
@@ -14,35 +13,19 @@ namespace ZaltaNix.Tests
     {
         private const string Html = "body { background-color: #fff; } .a { color: #777; } .b { color: #555; } .c { color: #667; }";
 
-        private static void SetLightSkin(object value)
-        {
-            using (RegistryKey key = Registry.CurrentUser.CreateSubKey(RegistryAccess.SettingsKey))
-            {
-                if (value == null)
-                    key.DeleteValue("UseLightUISkin", false);
-                else
-                    key.SetValue("UseLightUISkin", value);
-            }
-        }
-
         [Fact]
         public void SchemeHelper_ColoursAndHtmlFollowSkinSetting()
         {
-            object saved;
-            using (RegistryKey key = Registry.CurrentUser.CreateSubKey(RegistryAccess.SettingsKey))
-            {
-                saved = key.GetValue("UseLightUISkin");
-            }
+            object saved = TestForms.SetRegistry("UseLightUISkin", 1);
             try
             {
-                SetLightSkin(1);
                 Assert.Equal(QuarevelConstants.ColorForeDark, SchemeHelper.StandardForeColor);
                 Assert.Equal(QuarevelConstants.ColorBackLight, SchemeHelper.StandardBackColor);
                 Assert.Equal("body { background-color: #ececec; color: #282828; } .a { color: #808080; } .b { color: #505050; } .c { color: #505050; }",
                     SchemeHelper.GetHtmlModifiedCssForCurrentScheme(Html));
 
                 // Unset means the dark skin, whose rewriting is the dark scheme's own.
-                SetLightSkin(null);
+                TestForms.SetRegistry("UseLightUISkin", null);
                 Assert.Equal(QuarevelConstants.ColorForeLight, SchemeHelper.StandardForeColor);
                 Assert.Equal(QuarevelConstants.ColorBackDarker, SchemeHelper.StandardBackColor);
                 string dark = "body { background-color: #2d2d2d; color: #e6e6e6; } .a { color: #c8c8c8; } .b { color: #a0a0a0; } .c { color: #a0a0a0; }";
@@ -52,7 +35,7 @@ namespace ZaltaNix.Tests
             }
             finally
             {
-                SetLightSkin(saved);
+                TestForms.SetRegistry("UseLightUISkin", saved);
             }
         }
 

@@ -1,6 +1,5 @@
 using System;
 using System.ComponentModel;
-using System.Reflection;
 using System.Windows.Forms;
 using Quarevel.Imaging;
 using Quarevel.Imaging.Processing.Settings;
@@ -11,18 +10,6 @@ namespace ZaltaNix.Tests
     public class WhiteBalanceExposuresTests
     {
         private static readonly float[] Evs = { -2, -1, 0, 1, 2, -3, 3, -4, 4 };
-
-        private static T Find<T>(Control parent, string name) where T : Control
-        {
-            return (T)parent.Controls.Find(name, true)[0];
-        }
-
-        private static void CallProtected(object target, string method, EventArgs e)
-        {
-            target.GetType().GetMethod(method, BindingFlags.Instance | BindingFlags.NonPublic, null, new[] { e.GetType() }, null)
-                .Invoke(target, new object[] { e });
-            Application.DoEvents();
-        }
 
         /// <summary>
         /// Validates the typed temperature as WinForms does when focus leaves, closing the message
@@ -45,7 +32,7 @@ namespace ZaltaNix.Tests
                 }
             };
             timer.Start();
-            CallProtected(box, "OnValidating", e);
+            ControlInput.Raise(box, "OnValidating", e);
             timer.Stop();
             return shown;
         }
@@ -65,15 +52,15 @@ namespace ZaltaNix.Tests
                 WhiteBalanceInfos infos = new WhiteBalanceInfos(new PhotoImage[Evs.Length], Evs);
                 control.SetWhiteBalances(infos);
                 Application.DoEvents();
-                DataGridView grid = Find<DataGridView>(control, "dgvPerExposureWB");
+                DataGridView grid = TestForms.Find<DataGridView>(control, "dgvPerExposureWB");
                 Assert.Equal(Evs.Length, grid.Rows.Count);
                 Assert.Equal(new[] { "-2.00", "As Shot", "" }, Row(grid, 0));
                 Assert.Same(infos, control.WhiteBalances);
 
-                ComboBox balance = Find<ComboBox>(control, "cbxWhiteBalance");
-                ComboBox appliesTo = Find<ComboBox>(control, "cbxAppliesTo");
-                DisablableTextBox temperature = Find<DisablableTextBox>(control, "txtTemperature");
-                KButton apply = Find<KButton>(control, "btnSetWB");
+                ComboBox balance = TestForms.Find<ComboBox>(control, "cbxWhiteBalance");
+                ComboBox appliesTo = TestForms.Find<ComboBox>(control, "cbxAppliesTo");
+                DisablableTextBox temperature = TestForms.Find<DisablableTextBox>(control, "txtTemperature");
+                KButton apply = TestForms.Find<KButton>(control, "btnSetWB");
 
                 balance.SelectedIndex = Array.IndexOf(WhiteBalanceHelper.WhiteBalanceValues, EWhiteBalance.EWBTungsten);
                 Assert.Equal("2850", temperature.Text);
@@ -111,9 +98,9 @@ namespace ZaltaNix.Tests
             WhiteBalanceExposuresControl control = new WhiteBalanceExposuresControl();
             using (Form form = TestForms.Show(control))
             {
-                Find<ComboBox>(control, "cbxWhiteBalance").SelectedIndex =
+                TestForms.Find<ComboBox>(control, "cbxWhiteBalance").SelectedIndex =
                     Array.IndexOf(WhiteBalanceHelper.WhiteBalanceValues, EWhiteBalance.EWBManual);
-                DisablableTextBox temperature = Find<DisablableTextBox>(control, "txtTemperature");
+                DisablableTextBox temperature = TestForms.Find<DisablableTextBox>(control, "txtTemperature");
 
                 CancelEventArgs e = new CancelEventArgs();
                 Assert.False(Validate(temperature, e));
@@ -145,15 +132,15 @@ namespace ZaltaNix.Tests
             {
                 control.SetWhiteBalances(new WhiteBalanceInfos(new PhotoImage[Evs.Length], Evs));
                 Application.DoEvents();
-                DataGridView grid = Find<DataGridView>(control, "dgvPerExposureWB");
-                KScrollBar bar = Find<KScrollBar>(control, "scrollVertical");
+                DataGridView grid = TestForms.Find<DataGridView>(control, "dgvPerExposureWB");
+                KScrollBar bar = TestForms.Find<KScrollBar>(control, "scrollVertical");
                 Assert.True(bar.Visible);
                 Assert.Equal(Evs.Length, bar.Maximum);
 
-                CallProtected(grid, "OnMouseWheel", new MouseEventArgs(MouseButtons.None, 0, 5, 5, -120));
+                ControlInput.Raise(grid, "OnMouseWheel", new MouseEventArgs(MouseButtons.None, 0, 5, 5, -120));
                 Assert.Equal(1, grid.FirstDisplayedScrollingRowIndex);
                 Assert.Equal(1, bar.Value);
-                CallProtected(grid, "OnMouseWheel", new MouseEventArgs(MouseButtons.None, 0, 5, 5, 120));
+                ControlInput.Raise(grid, "OnMouseWheel", new MouseEventArgs(MouseButtons.None, 0, 5, 5, 120));
                 Assert.Equal(0, grid.FirstDisplayedScrollingRowIndex);
 
                 bar.Value = 3;
