@@ -141,6 +141,29 @@ namespace ZaltaNix.Tests
             form.Close();
         }
 
+        /// <summary>
+        /// Paints the control once so that it loads its state sprites, then gives each named state
+        /// field a sprite of its own colour, so that a paint tells which state was drawn.
+        /// </summary>
+        private static void MarkStateSprites(Control control, params string[] fields)
+        {
+            TestForms.Paint(control);
+            for (int i = 0; i < fields.Length; i++)
+            {
+                Bitmap sprite = new Bitmap(16, 16);
+                using (Graphics g = Graphics.FromImage(sprite))
+                {
+                    g.Clear(Color.FromArgb(255, 10 * (i + 1), 0, 0));
+                }
+                control.GetType().GetField(fields[i], System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).SetValue(control, sprite);
+            }
+        }
+
+        private static int DrawnState(Control control)
+        {
+            return TestForms.Paint(control).GetPixel(6, control.Height / 2).R / 10 - 1;
+        }
+
         [Fact]
         public void KCheckBoxAndKRadioButtonToggleAndDrawTheirStateSprites()
         {
@@ -150,24 +173,20 @@ namespace ZaltaNix.Tests
             radio.Text = "Radio";
             radio.Location = new Point(0, 40);
             Form form = TestForms.Show(check, radio);
-            Bitmap sprite = ControlImages.GetImage("CheckBox", -1);
-            int side = sprite.Width;
-
-            Color off = TestForms.Paint(check).GetPixel(side / 2, check.Height / 2);
-            ControlInput.Raise(check, "OnClick", EventArgs.Empty);
+            MarkStateSprites(check, "imgOff", "imgOn", "imgOffDisabled", "imgOnDisabled");
+            MarkStateSprites(radio, "imgOff", "imgOn", "imgDisabledOff", "imgDisabledOn");
+            foreach (ButtonBase box in new ButtonBase[] { check, radio })
+            {
+                Assert.Equal(0, DrawnState(box));
+                ControlInput.Raise(box, "OnClick", EventArgs.Empty);
+                Assert.Equal(1, DrawnState(box));
+                box.Enabled = false;
+                Assert.Equal(3, DrawnState(box));
+            }
             Assert.True(check.Checked);
-            Color on = TestForms.Paint(check).GetPixel(side / 2, check.Height / 2);
-            check.Enabled = false;
-            Color onDisabled = TestForms.Paint(check).GetPixel(side / 2, check.Height / 2);
-            Assert.Equal(sprite.GetPixel(0, 0), off);
-            Assert.Equal(sprite.GetPixel(0, 0), on);
-            Assert.NotEqual(check.ForeColor, Color.Empty);
-            Assert.Equal(CheckState.Checked, check.CheckState);
-            Assert.False(check.Enabled);
-            Assert.Equal(sprite.GetPixel(0, 5 * side), onDisabled);
-
-            ControlInput.Raise(radio, "OnClick", EventArgs.Empty);
             Assert.True(radio.Checked);
+            ControlInput.Raise(check, "OnClick", EventArgs.Empty);
+            Assert.Equal(2, DrawnState(check));
             form.Close();
         }
 
