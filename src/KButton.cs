@@ -368,8 +368,12 @@ namespace ZaltaNix
                     nameBase = "ButtonsUndoSmallGlyph";
                 if (ControlType == ECustomControlType.ButtonRedoSmall)
                     nameBase = "ButtonsRedoSmallGlyph";
-                // nameBase stays null for the fit, actual-size and fill image types, so the glyph
-                // lookup receives null for them.
+                if (ControlType == ECustomControlType.ButtonFitImage)
+                    nameBase = "ButtonsFitGlyph";
+                if (ControlType == ECustomControlType.ButtonActualSizeImage)
+                    nameBase = "ButtonsActualSizeGlyph";
+                if (ControlType == ECustomControlType.ButtonFillImage)
+                    nameBase = "ButtonsFillGlyph";
                 imgGlyph = ControlImages.GetImage(ControlImages.GetSkinDependentFileName(nameBase, isDark), true, 0);
                 imgGlyphSunken = ControlImages.GetImage(ControlImages.GetSkinDependentFileName(nameBase, isDark), true, 1);
                 imgGlyphActive = ControlImages.GetImage(ControlImages.GetSkinDependentFileName(nameBase, isDark), true, 2);
@@ -796,8 +800,6 @@ namespace ZaltaNix
                 imgGlyphToDraw = imgGlyphDisabled;
             }
 
-            // Glyph is read before the null check below, so a null glyph for the current state
-            // throws here.
             var sz = imgGlyphToDraw.Size;
             Size drawSize = new Size((int)(sz.Width * GraphicsUtils.DpiRatioX), (int)(imgGlyphToDraw.Size.Height * GraphicsUtils.DpiRatioX));
 

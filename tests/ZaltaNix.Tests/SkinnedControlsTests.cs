@@ -102,21 +102,27 @@ namespace ZaltaNix.Tests
             KButton second = new KButton();
             first.IsPushButton = second.IsPushButton = true;
             second.Location = new Point(0, 40);
-            Form form = TestForms.Show(reset, first, second);
+            KButton fit = new KButton(ECustomControlType.ButtonFitImage);
+            fit.Location = new Point(0, 80);
+            Form form = TestForms.Show(reset, first, second, fit);
             Assert.Equal(SkinColor("ButtonsReset"), TestForms.Paint(reset).GetPixel(40, 15));
             reset.ControlType = ECustomControlType.ButtonProcess;
             reset.CleanupSkinImages();
             Assert.Equal(SkinColor("ButtonsProcess"), TestForms.Paint(reset).GetPixel(40, 15));
+            Assert.Equal(SkinColor(ControlImages.GetSkinDependentFileName("ButtonsFitGlyph", fit.ColorScheme == ECustomControlColorScheme.Dark)),
+                TestForms.Paint(fit).GetPixel(fit.Width / 2, fit.Height / 2));
 
             List<object> pushed = new List<object>();
             int clicks = 0;
             first.ButtonPushed += sender => pushed.Add(sender);
             second.ButtonPushed += sender => pushed.Add(sender);
             first.Click += delegate { clicks++; };
+            fit.Click += delegate { clicks++; };
+            fit.PerformClick();
             first.PerformClick();
             second.PerformClick();
             Assert.Equal(new object[] { first, second }, pushed);
-            Assert.Equal(1, clicks);
+            Assert.Equal(2, clicks);
             Assert.True(second.IsSelectePushButton);
             Assert.False(first.IsSelectePushButton);
             Assert.Equal(SkinColor("ButtonPush3_Light"), TestForms.Paint(second).GetPixel(second.Width / 2, second.Height / 2));
