@@ -172,8 +172,8 @@ namespace ZaltaNix
 		private void CalcCursorRectangle()
 		{
 			// Example with min 0, max 1, small 0.01: valueRange is 100 and cursorPixInc is 182 /
-			// 100 = 1.82. A value of 0.4 gives (int)(0.4 * 1.82 * 100) - 1 = 71.
-			cursorPosition = (int)(((curValue - minValue) * cursorPixInc * valueRange)) - 1;
+			// 100 = 1.82. A value of 0.4 gives (int)(0.4 * 1.82 * 100 / 1) - 1 = 71.
+			cursorPosition = (int)(((curValue - minValue) * cursorPixInc * valueRange / (maxValue - minValue))) - 1;
 			rectCursor = new Rectangle(
 				new Point(cursorPosition, Size.Height - imageCursor.Height), 
 				imageCursor.Size);
@@ -190,6 +190,8 @@ namespace ZaltaNix
 				{
 					components.Dispose();
 				}
+				imageLeft.Dispose();
+				imageRight.Dispose();
 			}
 			base.Dispose(disposing);
 		}
@@ -352,6 +354,9 @@ namespace ZaltaNix
 						RaiseValueChanged();
 					}
 				}
+				// A drag is committed with a single Changed event on release.
+				if (inDragMode)
+					RaiseValueChanged();
 			}
 			finally
 			{
@@ -379,12 +384,13 @@ namespace ZaltaNix
 				if (newValue > trailWidth)
 					newValue = trailWidth;
 
-				// This is a fraction of trailWidth from 0 to 1, independent of MinValue and
-				// MaxValue. For example, 91 / 182 = 0.5.
-				curValue = (float)newValue / (float) trailWidth;
+				// This is a fraction of trailWidth from 0 to 1, laid over MinValue to MaxValue. For
+				// example, 91 / 182 = 0.5 gives the middle of the range.
+				curValue = minValue + (maxValue - minValue) * (float)newValue / (float) trailWidth;
 
 				Invalidate();
-				// Dragging raises only SliderValueChanging. Releasing the cursor raises nothing.
+				// Dragging raises only SliderValueChanging; releasing the cursor raises
+				// SliderValueChanged.
 				RaiseValueChanging();
 			}
 		}
@@ -396,10 +402,12 @@ namespace ZaltaNix
 		{
  			bool ret = base.IsInputKey(keyData);
 			
-			// The base result is inverted for these keys so that Left and Right arrive at
-			// OnKeyDown instead of moving focus.
+			// The base result is inverted for these keys so that Left and Right, alone or with
+			// Shift, arrive at OnKeyDown instead of moving focus.
 			if (keyData == Keys.Right || 
 				keyData == Keys.Left ||
+				keyData == (Keys.Right | Keys.Shift) ||
+				keyData == (Keys.Left | Keys.Shift) ||
 				keyData == Keys.Shift)
 				return !ret;
 			else
@@ -426,10 +434,8 @@ namespace ZaltaNix
 						keyPressValue = curValue;
 
 					float newSlideValue = curValue + bigInc;
-					// A key step that would reach or pass the limit leaves the value unchanged
-					// rather than clamping it.
-					if (newSlideValue < maxValue)
-						curValue = newSlideValue;
+					// A key step that would pass the limit stops at it, as a click does.
+					curValue = Math.Min(newSlideValue, maxValue);
 					// Refresh paints immediately, so each auto-repeat step is shown.
 					Refresh();
 					RaiseValueChanging();
@@ -441,8 +447,7 @@ namespace ZaltaNix
 						keyPressValue = curValue;
 
 					float newSlideValue = curValue - bigInc;
-					if (newSlideValue > minValue)
-						curValue = newSlideValue;
+					curValue = Math.Max(newSlideValue, minValue);
 					Refresh();
 					RaiseValueChanging();
 				}
@@ -473,7 +478,7 @@ namespace ZaltaNix
 			CalcCursorRectangle();
 			
 			// Calc slider's colors
-			float colorFactor = (float)(curValue - minValue) / maxValue;
+			float colorFactor = (float)(curValue - minValue) / (maxValue - minValue);
 			
 			// This is half the image height, rounded down. For example, a height of 15 gives 7.
 			int verticalSpacer = (imageLeft.Height - imageLeft.Height % 2) / 2;
@@ -526,9 +531,12 @@ namespace ZaltaNix
 				}
 			}
 
-			gr.DrawImage(imageCursor, rectCursor);
+			gr.DrawImage(imageCursorClone, rectCursor);
 			pe.Graphics.DrawImage(buf, 0, 0);
 			gr.Dispose();
+			buf.Dispose();
+			brush.Dispose();
+			imageCursorClone.Dispose();
 
 			// Call to base control's OnPaint
 			base.OnPaint(pe);

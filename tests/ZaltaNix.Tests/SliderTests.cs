@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Drawing;
 using System.Linq;
+using System.Reflection;
 using System.Windows.Forms;
 using Xunit;
 using ZaltaNix.Win32;
@@ -160,11 +161,41 @@ namespace ZaltaNix.Tests
                 Point cursor = new Point((int)(0.41f * 182) + 5, 10);
                 ControlInput.Drag(slider, cursor.X, cursor.Y, 6 + 6 - 1 + 91, 10);
                 Assert.Equal(0.5f, slider.CurrentValue, 3);
-                Assert.Equal("changing", events.Last());
+                Assert.Equal(new[] { "changing", "changed" }, events.Skip(events.Count - 2));
 
                 ControlInput.Key(slider, Keys.Right | Keys.Shift);
                 Assert.Equal(0.6f, slider.CurrentValue, 3);
                 Assert.Equal("changed", events.Last());
+            }
+        }
+
+        [Fact]
+        public void SliderControl_DragKeysAndColoursFollowItsOwnRange()
+        {
+            SliderControl slider = new SliderControl { MinValue = -10, MaxValue = 10, SmallValue = 1, BigValue = 5, CurrentValue = -5 };
+            var changed = new List<float>();
+            slider.SliderValueChanged += (s, e) => changed.Add(slider.CurrentValue);
+            using (TestForms.Show(slider))
+            {
+                slider.InitSlider();
+                Rectangle cursor = ControlInput.Private<Rectangle>(slider, "rectCursor");
+                Assert.Equal(44, cursor.X);
+                ControlInput.Drag(slider, cursor.X + 6, 10, 6 + 6 - 1 + 91, 10);
+                Assert.Equal(0f, slider.CurrentValue, 3);
+                Assert.Equal(new[] { 0f }, changed);
+
+                var isInputKey = typeof(SliderControl).GetMethod("IsInputKey", BindingFlags.Instance | BindingFlags.NonPublic);
+                Assert.True((bool)isInputKey.Invoke(slider, new object[] { Keys.Right | Keys.Shift }));
+                Assert.True((bool)isInputKey.Invoke(slider, new object[] { Keys.Left | Keys.Shift }));
+                slider.CurrentValue = 8;
+                ControlInput.Key(slider, Keys.Right | Keys.Shift);
+                Assert.Equal(10f, slider.CurrentValue);
+
+                using (Bitmap image = TestForms.Paint(slider))
+                {
+                    cursor = ControlInput.Private<Rectangle>(slider, "rectCursor");
+                    Assert.Equal(180, image.GetPixel(cursor.X + 6, cursor.Y + 6).R);
+                }
             }
         }
 
