@@ -5,7 +5,7 @@ namespace ZaltaNix
 {
     /// <summary>
     /// Integer text box that reverts any edit that does not parse or breaks the sign or range rules
-    /// to the last valid value.
+    /// to the last valid value, except a number below a positive minimum, left for further digits.
     /// </summary>
     public class NumberBox : TouchAwareTextBox
     {
@@ -115,6 +115,12 @@ namespace ZaltaNix
                     FireNumberChangedEvent();
                     return;
                 }   
+                // A number below a positive minimum is kept as typed, since further digits can
+                // bring it into range; it is not taken as the value until they do.
+                if (val >= 0 && val < MinValue)
+                {
+                    return;
+                }
             }
             catch (FormatException)
             {

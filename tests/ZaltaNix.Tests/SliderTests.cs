@@ -221,6 +221,12 @@ namespace ZaltaNix.Tests
                 box.Text = "-6";
                 Assert.Equal("-3", box.Text);
                 Assert.Equal(6, notified);
+                box.MinValue = 10;
+                box.Text = "1";
+                Assert.Equal("1", box.Text);
+                box.Text = "15";
+                Assert.Equal(15, box.Value);
+                Assert.Equal(7, notified);
             }
         }
 
