@@ -22,7 +22,7 @@ namespace ZaltaNix
         // the TextBox that switches with the label when IsEnabled changes.
         private TouchAwareTextBox tbxInner;
 
-        private bool isEnabled;
+        private bool isEnabled = true;
 
         /// <summary>
         /// Switches the inner visible control (Label or textbox).
@@ -147,8 +147,8 @@ namespace ZaltaNix
             this.Controls.Add(this.tbxInner);
 
             this.tbxInner.AutoSize = true; // this one must be auto-sized to always fit text height, not the UserControl one which would have the effect of resizing the textBox and prevent proper centering
-            // The TextBox shows first even though isEnabled starts false; the label appears only
-            // once IsEnabled is assigned.
+            // The TextBox shows first, as isEnabled starts true; the label appears only once
+            // IsEnabled is set to false.
             this.lblInner.Visible = false;
 
             // Same scaling base as the hosting control, so both scale alike.

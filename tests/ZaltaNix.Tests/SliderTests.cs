@@ -251,6 +251,8 @@ namespace ZaltaNix.Tests
             DisablableTextBox box = new DisablableTextBox { Size = new Size(100, 24) };
             using (TestForms.Show(box))
             {
+                box.Controls.OfType<TextBox>().Single().Text = "7";
+                Assert.Equal("7", box.Text);
                 box.Text = "12.5";
                 box.IsEnabled = false;
                 Label label = box.Controls.OfType<Label>().Single();
