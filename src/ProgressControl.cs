@@ -71,16 +71,19 @@ namespace ZaltaNix
             bottomMargin = btnStop.Top - jauge.Bottom;
         }
 
+        private bool showBar = true;
         /// <summary>
-        /// Not guarded like AllowCancel, so setting the same value twice still changes Height
-        /// again.
+        /// Guarded like AllowCancel, so setting the same value twice changes Height only once.
         /// </summary>
         public bool ShowBar
         {
             get { return jauge.Visible; }
             set {
                 jauge.Visible = value;
-                Height = Height + jauge.Height * (value ? +1 : -1);
+                if (value != showBar) {
+                    Height = Height + jauge.Height * (value ? +1 : -1);
+                }
+                showBar = value;
             }
         }
 
