@@ -383,7 +383,7 @@ namespace ZaltaNix
             }
             // Nothing happens for an empty selection or one covering the full image, and IsCropped
             // stays unchanged.
-            if (imageRect.Width == 0 && imageRect.Height == 0 ||
+            if (imageRect.Width == 0 || imageRect.Height == 0 ||
                 imageRect.Width == curImage.Width && imageRect.Height == curImage.Height) {
                 return;
             }

@@ -1,5 +1,6 @@
 using System;
 using System.Drawing;
+using Quarevel.Imaging;
 using Xunit;
 
 namespace ZaltaNix.Tests
@@ -93,6 +94,17 @@ namespace ZaltaNix.Tests
             crop.SetRatio(0.5f);
             Drag(150, 90, 160, 110);
             Assert.Equal(new Rectangle(50, 40, 140, 70), CropAndRead());
+        }
+
+        [Fact]
+        public void ABoxPastTheEdgeOfASmallerPhotoCropsNothing()
+        {
+            crop.StartCropMode();
+            Drag(250, 40, 350, 120);
+            PhotoImage smaller = ImageViewerTests.MakePhoto(200, 300);
+            crop.DoCrop(smaller, false);
+            Assert.False(crop.IsCropped);
+            Assert.Equal(new Size(200, 300), smaller.Size);
         }
     }
 }
