@@ -131,10 +131,12 @@ namespace ZaltaNix
         {
             int firstSize = 2;
             if (ShowMls) {
-                // Inserting at 2 twice puts the hi-res entry before the standard one; this runs on
-                // every call, so a second call adds them again and shifts the indices.
-                originalSizeTexts.Insert(2, LocalText.TextResizeOptionMlsStandard);
-                originalSizeTexts.Insert(2, LocalText.TextResizeOptionMlsHiRes);
+                // Inserting at 2 twice puts the hi-res entry before the standard one; a second call
+                // finds them there and adds nothing.
+                if (!originalSizeTexts.Contains(LocalText.TextResizeOptionMlsHiRes)) {
+                    originalSizeTexts.Insert(2, LocalText.TextResizeOptionMlsStandard);
+                    originalSizeTexts.Insert(2, LocalText.TextResizeOptionMlsHiRes);
+                }
                 firstSize = firstSize + 2;
             }
 

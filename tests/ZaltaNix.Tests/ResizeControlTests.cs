@@ -79,6 +79,22 @@ namespace ZaltaNix.Tests
         }
 
         [Fact]
+        public void ASecondFormatKeepsTheMlsSizesInLine()
+        {
+            TestForms.SetRegistry("IsRealEstateMode", 1);
+            ResizeControl control = new ResizeControl();
+            using (Form form = TestForms.Show(control))
+            {
+                control.FormatTextForSize(new Size(1600, 1200));
+                control.FormatTextForSize(new Size(1600, 1200));
+                Assert.Equal(7, Sizes(control).Items.Count);
+                Assert.Equal("Low resolution (1024 pixels)", Sizes(control).Items[4]);
+                Sizes(control).SelectedIndex = 4;
+                Assert.Equal(new Size(1024, 768), control.SizeToResizeTo);
+            }
+        }
+
+        [Fact]
         public void CustomSizeIsAskedForAndRemembered()
         {
             int requested = 0, asked = 0;
