@@ -48,8 +48,9 @@ namespace ZaltaNix.ToneMapping
 		public bool IsPreset {
 			get { return chkPresetsMode.Checked; }
 			set {
-				// Suppresses the one notification the checkbox change would raise.
-				notifyChanges = false;
+				// Suppresses the one notification the checkbox change would raise; an unchanged
+				// value raises none, so nothing is suppressed.
+				notifyChanges = chkPresetsMode.Checked == value;
 				chkPresetsMode.Checked = value;
 			}
 		}
@@ -150,7 +151,7 @@ namespace ZaltaNix.ToneMapping
 				// collapsing.
 				int delta = (int)(expandWidth * GraphicsUtils.DpiRatioX) * direction;
 
-				Control[] resized = new Control[] { this, pnlMain, pnlMain, pnlButtons };
+				Control[] resized = new Control[] { this, pnlMain, sldSmoothing, pnlButtons };
 				foreach (Control control in resized)
 					control.Size = new Size(control.Width + delta, control.Height);
 
@@ -169,7 +170,7 @@ namespace ZaltaNix.ToneMapping
 					button.Location = new Point(button.Left + delta / 2, button.Top);
 				}
 			}
-			sldSmoothing.Location = new Point(pnlButtons.Left + (int)(4f * GraphicsUtils.DpiRatioX), lblSmoothing.Top);
+			sldSmoothing.Location = new Point(pnlButtons.Left + (int)(4f * GraphicsUtils.DpiRatioX), pnlButtons.Top + lblSmoothing.Top);
 			lblSmoothing.Location = new Point(pnlButtons.Left + (int)(7f * GraphicsUtils.DpiRatioX), lblSmoothing.Top);
 		}
 

@@ -2,6 +2,7 @@ using System.Linq;
 using System.Windows.Forms;
 using Quarevel.Imaging.Processing.Settings;
 using Quarevel.Misc;
+using Quarevel.Utils;
 using Xunit;
 using ZaltaNix.ToneMapping;
 
@@ -250,6 +251,25 @@ namespace ZaltaNix.Tests
                 light.SliderValueChanged += delegate (object s, SliderArgs a) { moved = light.SmoothingSlider.CurrentValue; };
                 light.SmoothingSlider.SetValue(4f);
                 Assert.Equal(4f, moved);
+            }
+        }
+
+        [Fact]
+        public void LightSmoothingNotifiesAfterAnUnchangedPresetModeAndWidensItsSlider()
+        {
+            LightSmoothingControl light = new LightSmoothingControl();
+            using (Form form = TestForms.Show(light))
+            {
+                int changed = 0;
+                light.LightSmoothingChanged += delegate { changed++; };
+                light.IsPreset = true;
+                TestForms.Find<CheckBox>(light, "chkPresetsMode").Checked = false;
+                Application.DoEvents();
+                Assert.Equal(1, changed);
+
+                int width = light.SmoothingSlider.Width;
+                light.ChangeWidth(true);
+                Assert.Equal(width + (int)(10 * GraphicsUtils.DpiRatioX), light.SmoothingSlider.Width);
             }
         }
 
