@@ -149,6 +149,7 @@ namespace ZaltaNix
 					imgPreview.Visible = false;
 					MiscUtils.TraceMsg(">> Failed to get thumbnail from : {0}", e.Message);
 				} catch(Exception e) {
+					imgPreview.Visible = false;
 					MiscUtils.TraceMsg(">> Failed to get thumbnail from : {0}", e.Message);
 				} finally {
 					// Both the thumbnail and the source image are disposed here, whatever happened
@@ -161,6 +162,7 @@ namespace ZaltaNix
 				}
 			} else {
 				imgPreview.Visible = false;
+				SetLabels(null);
 			}
 			MiscUtils.TraceMsg(">> Exitting LoadImage fileName={0}", fileName==null ? "null" : fileName);
 		}
