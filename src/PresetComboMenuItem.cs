@@ -117,16 +117,18 @@ namespace ZaltaNix
             item.ToolTipText = this.ToolTipText;
             item.Available = this.Available;
 
-            // Size is copied only when AutoSize is set.
-            if (this.AutoSize)
+            // Size is copied only when AutoSize is off; an auto-sized item computes its own.
+            if (!this.AutoSize)
                 item.Size = this.Size;
 
-            // Every entry in DropDownItems is cast to PresetComboMenuItem, so a separator or any
-            // other item type throws InvalidCastException. Nested entries are cloned recursively,
-            // so a whole submenu tree is copied.
+            // Preset entries are cloned recursively, so a whole submenu tree is copied; a
+            // separator gets a new separator, and any other item type is left out.
             if (this.DropDownItems.Count > 0)
-                foreach (PresetComboMenuItem mi in this.DropDownItems)
-                    item.DropDownItems.Add(mi.Clone());
+                foreach (ToolStripItem mi in this.DropDownItems)
+                    if (mi is PresetComboMenuItem)
+                        item.DropDownItems.Add(((PresetComboMenuItem)mi).Clone());
+                    else if (mi is ToolStripSeparator)
+                        item.DropDownItems.Add(new ToolStripSeparator());
 
             return item;
         }
