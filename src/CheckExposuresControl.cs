@@ -7,6 +7,7 @@ namespace ZaltaNix
     public partial class CheckExposuresControl : UserControl, IMessageFilter {
         private const int WM_MOUSEWHEEL = 522;
         private bool hideInternalTooltip;
+        private ToolTip inlineTooltip;
         public event EventHandler CheckExposureClick {
             add {
                 this.btnCheckExposures.Click += value;
@@ -62,8 +63,10 @@ namespace ZaltaNix
                 // The fallback tooltip is created only when hiding is switched on; switching it
                 // back off does not remove a tooltip that was already attached.
                 if (value) {
-                    ToolTip tip = new ToolTip();
-                    tip.SetToolTip(this.chkDefaultToRE, this.lblHelpPresetsRE.Text);
+                    if (this.inlineTooltip == null) {
+                        this.inlineTooltip = new ToolTip();
+                    }
+                    this.inlineTooltip.SetToolTip(this.chkDefaultToRE, this.lblHelpPresetsRE.Text);
                 }
                 this.hideInternalTooltip = value;
             }
@@ -97,9 +100,9 @@ namespace ZaltaNix
 
         protected override void OnLoad(EventArgs e) {
             base.OnLoad(e);
-            // The filter is application-wide and stays registered after this point; nothing shown
-            // removes it, so it keeps running after the control is gone.
+            // The filter is application-wide and stays registered until the control is disposed.
             Application.AddMessageFilter(this);
+            this.Disposed += delegate { Application.RemoveMessageFilter(this); };
         }
 
         private void HandleDefaultPresetMouseEnter(object sender, EventArgs e) {
