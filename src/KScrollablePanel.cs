@@ -232,7 +232,7 @@ namespace ZaltaNix
             scrollHorizontal.Minimum = 0;
             scrollHorizontal.Maximum = pnlInner.Width-34;
             scrollHorizontal.LargeChange = this.Width;
-            scrollHorizontal.SmallChange = pnlOuter.VerticalScroll.SmallChange;
+            scrollHorizontal.SmallChange = pnlOuter.HorizontalScroll.SmallChange;
             scrollHorizontal.Value = Math.Abs(pnlOuter.AutoScrollPosition.X);
             SetEnability();
 

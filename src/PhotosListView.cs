@@ -687,6 +687,7 @@ namespace ZaltaNix
 			this.SetGridRowsHeight();
 			this.SetScheme();
 
+			this.scrollVertical.Scroll -= new ScrollEventHandler(this.ScrollbarScrollValueChanged);
 			this.scrollVertical.Scroll += new ScrollEventHandler(this.ScrollbarScrollValueChanged);
 
 			this.UpdateScrollbarVisibility();

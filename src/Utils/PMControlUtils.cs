@@ -94,7 +94,7 @@ namespace ZaltaNix.Utils
 				if (ctrl.Dock != DockStyle.Bottom) newHeight = newSize.Height;
 				if (ctrl.Dock != DockStyle.Right) newWidth = newSize.Width;
 
-				if (ctrl.Size.Width != newWidth)
+				if (ctrl.Size.Width != newSize.Width)
 				{
 					MoveControls(ctrl, newSize.Width - ctrl.Size.Width, false, changeSize);
 				}
