@@ -383,6 +383,9 @@ namespace ZaltaNix
             // over 100 steps gives 1.87 pixels per step.
             cursorPixInc = (float)(trailWidth - (Width - outerRect.Width) + (int)(4 * GraphicsUtils.DpiRatioX)) / (float)valueRange;
             CalcCursorRectangle();
+            // The value box is made once; EditValue places and sizes it each time it opens.
+            if (txtVal != null)
+                return;
 
             txtVal = new KTextSliderControl(this);
             txtVal.Font = textFont;
@@ -425,7 +428,7 @@ namespace ZaltaNix
                 + outerRect.Left
                 - (int)(2 * GraphicsUtils.DpiRatioX);
             if (isSmall)
-                rectCursor = new Rectangle(new Point(cursorPosition, SliderHeight - (int)(imageCursorSize.Height * GraphicsUtils.DpiRatioX)), new Size((int)(imageSmallCursorSize.Width * GraphicsUtils.DpiRatioX), (int)(imageSmallCursorSize.Height * GraphicsUtils.DpiRatioX)));
+                rectCursor = new Rectangle(new Point(cursorPosition, SliderHeight - (int)(imageSmallCursorSize.Height * GraphicsUtils.DpiRatioX)), new Size((int)(imageSmallCursorSize.Width * GraphicsUtils.DpiRatioX), (int)(imageSmallCursorSize.Height * GraphicsUtils.DpiRatioX)));
             else
                 rectCursor = new Rectangle(new Point(cursorPosition, SliderHeight - (int)(imageCursorSize.Height * GraphicsUtils.DpiRatioX)), new Size((int)(imageCursorSize.Width * GraphicsUtils.DpiRatioX), (int)(imageCursorSize.Height * GraphicsUtils.DpiRatioX)));
                  }
@@ -754,7 +757,7 @@ namespace ZaltaNix
         protected override void OnMouseEnter(EventArgs e)
         {
             activationTimer.Start();
-            base.OnMouseHover(e);
+            base.OnMouseEnter(e);
             if (!Focused)
                 if (Control.ModifierKeys == Keys.Control)
                 {
@@ -880,10 +883,9 @@ namespace ZaltaNix
                             // larger steps use the raw x.
                             if (smallValue <= 1.01f)
                                 x = Math.Max(e.X - limitL, 0);
-                            // Rounded to one decimal when the step is exactly 0.1, otherwise to a
-                            // whole number. Example: x 94, 100 steps, width 179, step 0.01, min 0
-                            // gives 0.525…, which rounds to 1.
-                            curValue = (float)Math.Round((float)(x * valueRange / (float)width * smallValue + minValue), smallValue == 0.1f ? 1 : 0);
+                            // Rounded to a whole number of steps. Example: x 94, 100 steps, width
+                            // 179, step 0.01, min 0 gives 52.5… steps, which rounds to 0.53.
+                            curValue = (float)(Math.Round(x * valueRange / (float)width) * smallValue + minValue);
                             Invalidate();
                             RaiseValueChanged();
                         }
@@ -893,9 +895,9 @@ namespace ZaltaNix
                         int x = e.X;
                         if (smallValue <= 1.01f)
                             x = e.X - limitL;
-                        // Clamped to MaxValue before rounding, so clicks past the right end give
-                        // the maximum.
-                        curValue = (float)Math.Round(Math.Min((float)(x * valueRange / (float)width * smallValue + minValue), maxValue), smallValue == 0.1f ? 1 : 0);
+                        // Rounded to a whole number of steps, then clamped to MaxValue, so clicks
+                        // past the right end give the maximum.
+                        curValue = (float)Math.Min(Math.Round(x * valueRange / (float)width) * smallValue + minValue, maxValue);
                         Invalidate();
                         RaiseValueChanged();
                     }
@@ -1193,6 +1195,7 @@ namespace ZaltaNix
             // The label turns dark gray when disabled, unless DisableForSmoothing is true.
             g.DrawString(Text, textFont, (Enabled || enableSmooth) ? myBrush : Brushes.DarkGray, rectLeft.Width / 2 - 3, offset.Y);
             g.DrawString(val, textFont, myBrush, (float)offset.X, (float)offset.Y);
+            myBrush.Dispose();
         }
 
         /// <summary>
@@ -1345,7 +1348,7 @@ namespace ZaltaNix
             if (isSmall)
             {
                 outerRect.Height = 6;
-                images = trailImagesSmall;
+                images = Enabled ? trailImagesSmall : trailImagesDisabledSmall;
             }
             int dpiMultiplicationRatio = 1;
             if (GraphicsUtils.DpiRatioX > 1)
@@ -1374,8 +1377,8 @@ namespace ZaltaNix
                 int n = 0;
                 Bitmap gradientBig = isSmall ? imageSmallGraduationBig : imageGraduationBig;
                 Bitmap gradientSmall = isSmall ? imageSmallGraduationSmall : imageGraduationSmall;
-                Bitmap gradientBigD = isSmall ? imageSmallGraduationBig : imageGraduationBig;
-                Bitmap gradientSmallD = isSmall ? imageSmallGraduationSmall : imageGraduationSmall;
+                Bitmap gradientBigD = isSmall ? imageSmallGraduationBigDisabled : imageGraduationBigDisabled;
+                Bitmap gradientSmallD = isSmall ? imageSmallGraduationSmallDisabled : imageGraduationSmallDisabled;
                 Bitmap gradientSmallToDraw = Enabled ? gradientBig : gradientBigD;
                 Bitmap gradientBigToDraw = Enabled ? gradientSmall : gradientSmallD;
                 int diff = (int)(4 * GraphicsUtils.DpiRatioX);
@@ -1421,7 +1424,8 @@ namespace ZaltaNix
             // Keeps the cap rectangles at the slider row's vertical offset, which the right-track
             // and value-text hit tests rely on.
             rectLeft.Y = rectRight.Y = textTrueHeight;
-            g.DrawImage(GetSliderImage(), 0, textTrueHeight);
+            using (Bitmap sliderImage = GetSliderImage())
+                g.DrawImage(sliderImage, 0, textTrueHeight);
             base.OnPaint(pe);
         }
 
@@ -1444,12 +1448,17 @@ namespace ZaltaNix
 
         protected void OnEnter(object sender, System.EventArgs e)
         {
+            // The value box keeps the font it was made with, so that one is not disposed.
+            if (txtVal == null || txtVal.Font != textFont)
+                textFont.Dispose();
             textFont = new Font(TextFontType, TextFontSizeSelected, TextFontWeigthSelected, TextFontUnit);
             Refresh();
         }
 
         protected void OnLeave(object sender, System.EventArgs e)
         {
+            if (txtVal == null || txtVal.Font != textFont)
+                textFont.Dispose();
             textFont = new Font(TextFontType, TextFontSize, TextFontWeigth, TextFontUnit);
             Refresh();
         }

@@ -136,6 +136,40 @@ namespace ZaltaNix.Tests
         }
 
         [Fact]
+        public void KSlider_KeepsOneValueBox_ClicksInSteps_ReportsMouseEnter_AndSitsTheCompactThumbLow()
+        {
+            KSlider slider = new KSlider();
+            KSlider compact = new KSlider { SliderSize = KSlider.ESliderSize.Small, Top = 40 };
+            int entered = 0, hovered = 0;
+            slider.MouseEnter += (s, e) => entered++;
+            slider.MouseHover += (s, e) => hovered++;
+            using (TestForms.Show(slider, compact))
+            {
+                slider.Refresh();
+                slider.Refresh();
+                Assert.Single(slider.Controls.OfType<KTextSliderControl>());
+
+                // The default range is 0 to 1 in steps of 0.01.
+                ControlInput.Click(slider, 150, ThumbCentre(slider).Y);
+                Assert.Equal(0.79f, slider.CurrentValue, 3);
+                ControlInput.Click(slider, 40, ThumbCentre(slider).Y);
+                Assert.Equal(0.17f, slider.CurrentValue, 3);
+
+                ControlInput.Raise(slider, "OnMouseEnter", EventArgs.Empty);
+                Assert.Equal(1, entered);
+                Assert.Equal(0, hovered);
+
+                Func<KSlider, string, int> thumbBottom = (s, art) =>
+                {
+                    int colour = ControlImages.GetImage(art).GetPixel(0, 0).ToArgb();
+                    using (Bitmap image = TestForms.Paint(s))
+                        return Enumerable.Range(0, s.Height).Last(y => image.GetPixel(ThumbCentre(s).X, y).ToArgb() == colour);
+                };
+                Assert.Equal(thumbBottom(slider, "SliderButtons"), thumbBottom(compact, "SliderButtonsSmall"));
+            }
+        }
+
+        [Fact]
         public void SliderControl_ArrowsTrailsDragAndKeysMoveTheValue()
         {
             SliderControl slider = new SliderControl();
