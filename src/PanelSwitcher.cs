@@ -201,9 +201,9 @@ namespace ZaltaNix
                 }
                     
                 txtRect[i] = new Rectangle(new Point(offsetX, offsetY), rect);
-                // Height holds the tallest button here, and in the stacked case it then adds each
-                // height on top of that.
-                if (lastHeight < rect.Height)
+                // In vertical mode height holds the tallest button; in the stacked case it adds
+                // each height below.
+                if (isVertical && lastHeight < rect.Height)
                     lastHeight = rect.Height;
 
                 if (isVertical)
@@ -327,7 +327,7 @@ namespace ZaltaNix
 
         public PanelSwitcher(bool isVertical)
         {
-            this.isVertical = isVertical;
+            this.IsVertical = isVertical;
             InitializeComponent();
             tabPages.ListChanged += NewTabPageAdded;
             SelectedIndexChanged += OnSelectedIndexChanged;
@@ -350,7 +350,7 @@ namespace ZaltaNix
                 if (control.Text.Length > 0)
                     list.Add(control.Text);
             }
-            if (list.Count > 0)
+            if (list.Count > 0 || tabPages.Count == 0)
                 ButtonList = list;
         }
 
@@ -415,7 +415,8 @@ namespace ZaltaNix
             var currentX = 0;
 
             Graphics g = Graphics.FromImage(bmp);
-            g.FillRectangle(new SolidBrush(this.BackColor), this.ClientRectangle);
+            using (Brush back = new SolidBrush(this.BackColor))
+                g.FillRectangle(back, this.ClientRectangle);
             
             currentX = 0;
             currentY = 0;
@@ -430,8 +431,12 @@ namespace ZaltaNix
                     var direction = selectedIndex == i ? 1 : 2;
 
                     // Replaces the shared font on every tab, so ft keeps the last tab's style
-                    // afterwards.
+                    // afterwards. The fonts made here are disposed when replaced; one assigned
+                    // through Font is left to its owner.
+                    Font previousFont = ft;
                     ft = new Font(ft, (selectedIndex == i && !haveDarkFormBg && isSelectedTabBold ? FontStyle.Bold : FontStyle.Regular));
+                    if (previousFont != base.Font)
+                        previousFont.Dispose();
 
                     var bmName2 = colorScheme == ECustomControlColorScheme.Light
                         ? bmName
@@ -474,7 +479,7 @@ namespace ZaltaNix
                             {
                                 frm.Alignment = StringAlignment.Center;
                                 var imageTextDiff = textMaxWidth - bm2.Width;
-                                g.DrawString(name, ft, br, new RectangleF(currentX - (imageTextDiff > 0 ? imageTextDiff / 2 : 0), bm2.Height - textSize.Height - spaceR, Math.Max(textMaxWidth, bm2.Width), rect.Height), frm);
+                                g.DrawString(name, ft, br, new RectangleF(currentX - (imageTextDiff > 0 ? imageTextDiff / 2 : 0), currentY + bm2.Height - textSize.Height - spaceR, Math.Max(textMaxWidth, bm2.Width), rect.Height), frm);
                             }
                             else
                             {
@@ -518,7 +523,8 @@ namespace ZaltaNix
                         }
 
                     }
-                    
+                    if (!haveDarkFormBg)
+                        br.Dispose();
 
                     if (isVertical)
                         currentX += rect.Width + tabSpacing.Width;
@@ -527,6 +533,8 @@ namespace ZaltaNix
                 }
 
             e.Graphics.DrawImage(bmp, Point.Empty);
+            g.Dispose();
+            bmp.Dispose();
             // Copies the labels so later changes to btnList can be compared against them.
             prevList = new List<string>(btnList);
         }

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.ComponentModel;
 using System.Drawing;
+using System.Linq;
 using System.Windows.Forms;
 using Quarevel.Misc;
 using Xunit;
@@ -258,6 +259,52 @@ namespace ZaltaNix.Tests
             Assert.Same(second, switcher.SelectedTab);
             Assert.True(second.Visible);
             Assert.False(first.Visible);
+            form.Close();
+        }
+
+        [Fact]
+        public void PanelSwitcherFitsStackedTabs_DrawsEachLabelOnItsTab_AndDropsTheTabsOfRemovedPanels()
+        {
+            // Taller than wide, so once painted it stacks its tabs.
+            PanelSwitcher stacked = new PanelSwitcher { ColorScheme = ECustomControlColorScheme.Light, Size = new Size(68, 100), UseFixedTabSize = true, FixedTabSize = new Size(60, 30), CenterTabs = true, TwoRows = true };
+            stacked.IconSize = new Size(8, 8);
+            stacked.ButtonIcons = new List<string> { "FolderIcon", "FolderIcon" };
+            Panel first = new Panel { Text = "First" };
+            Panel second = new Panel { Text = "Second" };
+            PanelSwitcher across = new PanelSwitcher { ColorScheme = ECustomControlColorScheme.Light, Bounds = new Rectangle(0, 100, 200, 30) };
+            Form form = TestForms.Show(stacked, across, first, second);
+            TestForms.Paint(stacked).Dispose();
+            stacked.ButtonList = new List<string> { "First", "Second" };
+            across.TabPages = new BindingList<Panel>(new List<Panel> { first, second });
+            Rectangle[] tabs = ControlInput.Private<Rectangle[]>(stacked, "txtRect");
+            Assert.Equal(tabs[1].Bottom, stacked.Height);
+
+            // The bounds of the dark pixels (the labels' ink) in an area of a painted control.
+            Func<Bitmap, Rectangle, Rectangle> ink = (image, area) =>
+            {
+                var points = Enumerable.Range(area.Left, area.Width).SelectMany(x => Enumerable.Range(area.Top, area.Height).Select(y => new Point(x, y)))
+                    .Where(p => image.GetPixel(p.X, p.Y).GetBrightness() < 0.3f).ToList();
+                return points.Count == 0 ? Rectangle.Empty : Rectangle.FromLTRB(points.Min(p => p.X), points.Min(p => p.Y), points.Max(p => p.X) + 1, points.Max(p => p.Y) + 1);
+            };
+            // Wide enough for the tabs, still stacked; the second label is drawn on the second tab.
+            stacked.Width = 68;
+            using (Bitmap image = TestForms.Paint(stacked))
+            {
+                Assert.NotEqual(Rectangle.Empty, ink(image, new Rectangle(0, tabs[1].Top, stacked.Width, tabs[1].Height)));
+            }
+            Rectangle firstTab = ControlInput.Private<Rectangle[]>(across, "txtRect")[0];
+            // Tabs side by side draw their labels across, not rotated.
+            using (Bitmap image = TestForms.Paint(across))
+            {
+                Rectangle label = ink(image, new Rectangle(0, 0, firstTab.Right, across.Height));
+                Assert.True(label.Width > label.Height);
+            }
+
+            Rectangle secondTab = ControlInput.Private<Rectangle[]>(across, "txtRect")[1];
+            across.TabPages.Clear();
+            Assert.Empty(across.ButtonList);
+            ControlInput.Raise(across, "OnMouseClick", new MouseEventArgs(MouseButtons.Left, 1, secondTab.X + secondTab.Width / 2, secondTab.Y + secondTab.Height / 2, 0));
+            Assert.Equal(0, across.SelectedIndex);
             form.Close();
         }
     }
