@@ -13,13 +13,14 @@ namespace ZaltaNix
     /// <summary>
     /// The skin images the K controls draw with. Images come from the embedded ZaltaNix.ControlImages
     /// resources. A sprite holds its states stacked vertically; unless a cell size is given, each state
-    /// is a square as wide as the sprite. Images and joined controls are kept once made and are owned
-    /// here: callers must not dispose them.
+    /// is a square as wide as the sprite. Images, their nine parts and joined controls are kept once made
+    /// and are owned here: callers must not dispose them.
     /// </summary>
     public static class ControlImages
     {
         private static readonly ResourceManager resources = new ResourceManager("ZaltaNix.ControlImages", typeof(ControlImages).Assembly);
         private static readonly Dictionary<string, Bitmap> images = new Dictionary<string, Bitmap>();
+        private static readonly Dictionary<Bitmap, Bitmap[]> slices = new Dictionary<Bitmap, Bitmap[]>();
         private static readonly Dictionary<Tuple<Bitmap[], Size, bool>, Bitmap> joinedControls = new Dictionary<Tuple<Bitmap[], Size, bool>, Bitmap>();
         private static Brush defaultFontBrush;
 
@@ -125,11 +126,18 @@ namespace ZaltaNix
         }
 
         /// <summary>
-        /// Nine parts of an image, with corners a third of its smaller side.
+        /// Nine parts of an image, with corners a third of its smaller side; the same parts each time, so
+        /// that joining them again finds the joined control already made.
         /// </summary>
         public static Bitmap[] SliceImage(Bitmap image)
         {
-            return SliceImage(image, Math.Min(image.Width, image.Height) / 3);
+            Bitmap[] parts;
+            if (!slices.TryGetValue(image, out parts))
+            {
+                parts = SliceImage(image, Math.Min(image.Width, image.Height) / 3);
+                slices[image] = parts;
+            }
+            return parts;
         }
 
         /// <summary>

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.ComponentModel;
 using System.Drawing;
 using System.Linq;
+using System.Reflection;
 using System.Windows.Forms;
 using Quarevel.Misc;
 using Xunit;
@@ -299,6 +300,11 @@ namespace ZaltaNix.Tests
                 Rectangle label = ink(image, new Rectangle(0, 0, firstTab.Right, across.Height));
                 Assert.True(label.Width > label.Height);
             }
+            // Repainting joins the same tab images again instead of making new ones each time.
+            var joined = (System.Collections.ICollection)typeof(ControlImages).GetField("joinedControls", BindingFlags.Static | BindingFlags.NonPublic).GetValue(null);
+            int joinedCount = joined.Count;
+            TestForms.Paint(across).Dispose();
+            Assert.Equal(joinedCount, joined.Count);
 
             Rectangle secondTab = ControlInput.Private<Rectangle[]>(across, "txtRect")[1];
             across.TabPages.Clear();
