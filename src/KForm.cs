@@ -37,6 +37,7 @@ namespace ZaltaNix
 
         private bool inDragMode = false;
         private bool inSizeMode = false;
+        private Quarevel.Misc.EBorderLocation sizeLocation = Quarevel.Misc.EBorderLocation.None;
 
         private Rectangle clientRect = Rectangle.Empty;
 
@@ -215,15 +216,15 @@ namespace ZaltaNix
         /// Disabling the title bar makes RoundedPanel paint its disabled image set, which marks the
         /// window as inactive.
         /// </summary>
-        protected override void OnLostFocus(EventArgs e)
+        protected override void OnDeactivate(EventArgs e)
         {
-	        base.OnLostFocus(e);
+	        base.OnDeactivate(e);
             titlePanel.Enabled = false;
         }
 
-        protected override void OnGotFocus(EventArgs e)
+        protected override void OnActivated(EventArgs e)
         {
-	        base.OnGotFocus(e);
+	        base.OnActivated(e);
             titlePanel.Enabled = true;
         }
 
@@ -318,7 +319,8 @@ namespace ZaltaNix
                 return;
             }
 
-            Quarevel.Misc.EBorderLocation loc = this.DetermineMouseLocation(pnl, location);
+            // While resizing, the edge pressed stays the one resized, wherever the mouse has gone.
+            Quarevel.Misc.EBorderLocation loc = this.inSizeMode ? this.sizeLocation : this.DetermineMouseLocation(pnl, location);
             Console.WriteLine("{3} ({0},{1}) ({2})", e.X, e.Y, this.mouseStart, loc);
 
             if (loc != Quarevel.Misc.EBorderLocation.None)
@@ -428,6 +430,12 @@ namespace ZaltaNix
                 if (iWidth != Width || iHeight != Height)
                     Size = new Size(iWidth, iHeight);
 
+                // Panels spanning the width do not move with the right edge, so there the start
+                // follows the mouse.
+                if (pnl != pnRight && (loc == Quarevel.Misc.EBorderLocation.Right
+                    || loc == Quarevel.Misc.EBorderLocation.BottomRight || loc == Quarevel.Misc.EBorderLocation.TopRight))
+                    xDiff = 0;
+
                 this.mouseStart = new Point(e.X - xDiff, e.Y - yDiff);
             }
         }
@@ -450,6 +458,7 @@ namespace ZaltaNix
 
             if (!(loc == Quarevel.Misc.EBorderLocation.None))
             {
+                this.sizeLocation = loc;
                 this.inSizeMode = true;
                 return;
             }

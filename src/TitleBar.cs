@@ -33,13 +33,16 @@ namespace ZaltaNix
             ControlType = ECustomControlType.FormTitleBar;
             this.parent = parent;
 
-            this.parent.GotFocus += new EventHandler(WindowGotFocus);
-            this.parent.LostFocus += new EventHandler(WindowLostFocus);
+            this.parent.Activated += new EventHandler(WindowGotFocus);
+            this.parent.Deactivate += new EventHandler(WindowLostFocus);
         }
 
         protected override void OnHandleCreated(EventArgs e)
         {
 	        base.OnHandleCreated(e);
+            // A recreated handle keeps the controls built with the first one.
+            if (this.glassPanel != null)
+                return;
             // The order matters: the label width uses sysStart from BuildButtons, and SetHooks
             // needs glassPanel from BuildLabel.
             BuildButtons();
@@ -60,6 +63,9 @@ namespace ZaltaNix
             this.btnClose.BackColor = Color.Transparent;
             this.btnClose.Anchor = AnchorStyles.Right;
             this.Controls.Add(this.btnClose);
+            // Escape closes the form as this button does, unless the form has a cancel button of its own.
+            if (this.parent.CancelButton == null)
+                this.parent.CancelButton = this.btnClose;
 
             this.btnMin = new KButton(ECustomControlType.FormCommandMinimize);
             buttonStart -= edge;

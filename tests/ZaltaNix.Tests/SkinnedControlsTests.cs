@@ -55,6 +55,42 @@ namespace ZaltaNix.Tests
         }
 
         [Fact]
+        public void KFormStaysActiveWithAFocusedChildKeepsTheEdgeItResizesAndClosesOnEscape()
+        {
+            KForm form = new KForm();
+            form.StartPosition = FormStartPosition.Manual;
+            form.Bounds = new Rectangle(100, 100, 300, 200);
+            TextBox box = new TextBox();
+            form.Controls.Add(box);
+            form.Show();
+            Application.DoEvents();
+            form.Focus();
+            box.Focus();
+            Application.DoEvents();
+            TitleBar title = ControlInput.Private<TitleBar>(form, "titlePanel");
+            Assert.True(title.Enabled);
+
+            // A move of more than the thin top strip in one step still resizes from the top.
+            ControlInput.Drag(title, 150, 1, 150, 11);
+            Assert.Equal(new Point(100, 110), form.Location);
+            Assert.Equal(190, form.Height);
+            // The bottom panel stays put as the right corner widens the form.
+            Panel bottom = ControlInput.Private<Panel>(form, "pnBottom");
+            ControlInput.Raise(bottom, "OnMouseDown", new MouseEventArgs(MouseButtons.Left, 1, 298, 1, 0));
+            ControlInput.Raise(bottom, "OnMouseMove", new MouseEventArgs(MouseButtons.Left, 0, 308, 1, 0));
+            ControlInput.Raise(bottom, "OnMouseMove", new MouseEventArgs(MouseButtons.Left, 0, 309, 1, 0));
+            ControlInput.Raise(bottom, "OnMouseUp", new MouseEventArgs(MouseButtons.Left, 1, 309, 1, 0));
+            Assert.Equal(311, form.Width);
+
+            bool closed = false;
+            form.FormClosed += delegate { closed = true; };
+            typeof(Form).GetMethod("ProcessDialogKey", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic)
+                .Invoke(form, new object[] { Keys.Escape });
+            Application.DoEvents();
+            Assert.True(closed);
+        }
+
+        [Fact]
         public void TitleBarShowsCaptionAndItsButtonsCommandTheForm()
         {
             KForm form = new KForm();
