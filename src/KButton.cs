@@ -221,10 +221,9 @@ namespace ZaltaNix
         }
 
         /// <summary>
-        /// This overload does not chain to the default constructor, so the resource manager, styles
-        /// and ResizeRedraw are left unset.
+        /// Sets up the button as the default constructor does, then gives it its type.
         /// </summary>
-        public KButton(ECustomControlType ctrlType)
+        public KButton(ECustomControlType ctrlType) : this()
         {
             this.ControlType = ctrlType;
         }
@@ -652,12 +651,15 @@ namespace ZaltaNix
             if (ControlType == ECustomControlType.DisclosureSettingsButton
                         || ControlType == ECustomControlType.DisclosureArrowButton)
             {
+                if (fontBrush != ControlImages.DefaultFontBrush && fontBrush != Brushes.Gray)
+                    fontBrush.Dispose();
                 fontBrush = new SolidBrush(this.ForeColor);
             }
 
             if (ControlType == ECustomControlType.DisclosureSettingsButton
                         || ControlType == ECustomControlType.DisclosureArrowButton)
             {
+                fontBrush.Dispose();
                 fontBrush = new SolidBrush(QuarevelConstants.ColorForeLight);
             }
 
@@ -748,6 +750,7 @@ namespace ZaltaNix
                     // translucent-parent branch clears it after its own draw below.
                     redrawingNeeded = false;
                 }
+                sf.Dispose();
                 prevBmp = joinedButton;
                 prevText = this.Text;
                 gInner.Dispose();
@@ -765,7 +768,11 @@ namespace ZaltaNix
                     realRect.Offset(1, 1);
                 g.DrawString(this.Text, Font, fontBrush, realRect, sf);
                 redrawingNeeded = false;
+                sf.Dispose();
             }
+            // The shared brushes stay; those made for this paint are released.
+            if (fontBrush != ControlImages.DefaultFontBrush && fontBrush != Brushes.Gray && fontBrush != Brushes.DarkGray)
+                fontBrush.Dispose();
         }
 
 
@@ -811,9 +818,9 @@ namespace ZaltaNix
                 glyphPt = new Point(0, 0);
             if (imgButton != null)
                 g.DrawImage(imgButton, new Rectangle(new Point(0, 0), imgButton.Size));
-            // The glyph is stretched to the whole control size from its offset point.
+            // The glyph is drawn at its DPI-scaled size from its offset point.
             if (imgGlyphToDraw != null)
-                g.DrawImage(imgGlyphToDraw, new Rectangle(glyphPt, this.Size));
+                g.DrawImage(imgGlyphToDraw, new Rectangle(glyphPt, drawSize));
         }
 
         protected override void OnEnabledChanged(EventArgs e)

@@ -140,6 +140,7 @@ namespace ZaltaNix.Tests
             second.Location = new Point(0, 40);
             KButton fit = new KButton(ECustomControlType.ButtonFitImage);
             fit.Location = new Point(0, 80);
+            fit.Size = new Size(24, 24);
             Form form = TestForms.Show(reset, first, second, fit);
             Assert.Equal(SkinColor("ButtonsReset"), TestForms.Paint(reset).GetPixel(40, 15));
             reset.ControlType = ECustomControlType.ButtonProcess;
@@ -162,6 +163,19 @@ namespace ZaltaNix.Tests
             Assert.True(second.IsSelectePushButton);
             Assert.False(first.IsSelectePushButton);
             Assert.Equal(SkinColor("ButtonPush3_Light"), TestForms.Paint(second).GetPixel(second.Width / 2, second.Height / 2));
+            form.Close();
+        }
+
+        [Fact]
+        public void KButtonImageButtonDrawsItsGlyphAtTheGlyphsSize()
+        {
+            KButton zoom = new KButton(ECustomControlType.ButtonZoomInImage);
+            zoom.Size = new Size(60, 40);
+            Form form = TestForms.Show(zoom);
+            Color glyph = SkinColor(ControlImages.GetSkinDependentFileName("ButtonsZoomInGlyph", zoom.ColorScheme == ECustomControlColorScheme.Dark));
+            Bitmap painted = TestForms.Paint(zoom);
+            Assert.Equal(glyph, painted.GetPixel(12, 12));
+            Assert.NotEqual(glyph, painted.GetPixel(45, 30));
             form.Close();
         }
 
