@@ -269,16 +269,23 @@ namespace ZaltaNix
                 sizeToRenderGlyph = new Size((int)(tmpGlyphSize.Width * GraphicsUtils.DpiRatioX),
                     (int)(tmpGlyphSize.Height / 4 * GraphicsUtils.DpiRatioX));
                 // These are copies and are owned by this control; Dispose releases them through
-                // GlyphImages.
+                // GlyphImages, as does a new slicing the copies it replaces.
+                foreach (Bitmap bmp in GlyphImages)
+                {
+                    if (bmp != null)
+                    {
+                        bmp.Dispose();
+                    }
+                }
                 imgGlyph = new Bitmap(ControlImages.GetImage(glyphFileName, true, 0, checkSize));
                 imgGlyphActive = new Bitmap(ControlImages.GetImage(glyphFileName, true, 1, checkSize));
                 imgGlyphPressed = new Bitmap(ControlImages.GetImage(glyphFileName, true, 2, checkSize));
                 imgGlyphDisabled = new Bitmap(ControlImages.GetImage(glyphFileName, true, 3, checkSize));
 
                 // Checkbox images
-                Size checkBoxSize = ControlImages.GetImage("CheckBox", -1, false).Size;
-                // Sprite sizes come from the base "CheckBox" file even when the light-style file
-                // is used, which assumes both files have the same layout of six states.
+                Size checkBoxSize = ControlImages.GetImage(checkFileName, -1, false).Size;
+                // The sprite size comes from the file the check is drawn from, which holds six
+                // states.
                 imgCheckSize = new Size(checkBoxSize.Width, checkBoxSize.Height / 6);
                 imgCheck = ControlImages.GetImage(checkFileName, true, 5);
 
@@ -438,9 +445,12 @@ namespace ZaltaNix
                             }
                             else
                             {
-                                smallGr.DrawString(item_str,
-                                    e.Font, new SolidBrush(color),
-                                    textRect, sf);
+                                using (Brush textBrush = new SolidBrush(color))
+                                {
+                                    smallGr.DrawString(item_str,
+                                        e.Font, textBrush,
+                                        textRect, sf);
+                                }
                             }
 
                             if (sf != null)
@@ -540,6 +550,8 @@ namespace ZaltaNix
 
             gr.DrawString(Text,
                 Font, Enabled ? brush : Brushes.Gray, textRect, sf);
+            brush.Dispose();
+            sf.Dispose();
         }
 
 
