@@ -205,9 +205,11 @@ namespace ZaltaNix
             int spaceFromImage = (int)(diameter * 1.25);
 
             Rectangle textRect = this.ClientRectangle;
-            // The text is always shifted right past the box, even when the box is drawn on the
-            // right.
-            textRect.Offset(spaceFromImage, 0);
+            // The text is shifted right past a box on the left, and ends before a box on the right.
+            if (this.CheckAlign == ContentAlignment.MiddleLeft)
+                textRect.Offset(spaceFromImage, 0);
+            else
+                textRect.Width -= spaceFromImage;
             Brush brush = this.Enabled ? new System.Drawing.SolidBrush(this.ForeColor) : SystemBrushes.GrayText;
             StringFormat sf = new StringFormat();
             sf.Alignment = StringAlignment.Near;
@@ -220,9 +222,12 @@ namespace ZaltaNix
             }
             else
             {
-                ControlPaint.DrawStringDisabled(gr, this.Text, Font, this.BackColor,
+                ControlPaint.DrawStringDisabled(gr, this.Text, Font, GetFirstParentNonTransparentColor(),
                     textRect, sf);
             }
+            if (this.Enabled)
+                brush.Dispose();
+            sf.Dispose();
         }
 
     }

@@ -143,9 +143,12 @@ namespace ZaltaNix
 
                 // setup the text area
                 Rectangle textArea = this.ClientRectangle;
-                // The text offset is the same for either CheckAlign. It uses the wider of the menu
-                // check width and the unscaled bitmap width.
-                textArea.Offset(startX, 0);
+                // The text is shifted right past a glyph on the left, and ends before a glyph on
+                // the right, by the wider of the menu check width and the unscaled bitmap width.
+                if (this.CheckAlign == ContentAlignment.MiddleLeft)
+                    textArea.Offset(startX, 0);
+                else
+                    textArea.Width -= startX;
 
                 Brush br = this.Enabled  ? new SolidBrush(this.ForeColor) : SystemBrushes.GrayText;
 
@@ -163,6 +166,9 @@ namespace ZaltaNix
                     ControlPaint.DrawStringDisabled(g, this.Text, this.Font, this.BackColor, textArea, format);
 
                 }
+                if (this.Enabled)
+                    br.Dispose();
+                format.Dispose();
             }
 
         }
