@@ -45,12 +45,21 @@ namespace ZaltaNix
             if (sText != null && sText.Trim().Length > 0) {
                 Font curTestFont = new Font(curFont, curFont.Style);
                 Graphics gr = Graphics.FromHwnd(this.Handle);
-                // The font shrinks by 0.1pt until the text, wrapped to the label width, fits the
-                // height. If it never fits, the size eventually goes invalid and Font throws.
+                // The font shrinks by 0.1 of its unit, keeping its style, until the text, wrapped
+                // to the label width, fits the height. If it never fits, the size eventually goes
+                // invalid and Font throws.
                 while (gr.MeasureString(sText, curTestFont, Width).Height > Height) {
-                    curTestFont = new Font(curTestFont.FontFamily, curTestFont.Size - 0.1f);
+                    Font smallerFont = new Font(curTestFont.FontFamily, curTestFont.Size - 0.1f, curTestFont.Style, curTestFont.Unit);
+                    curTestFont.Dispose();
+                    curTestFont = smallerFont;
                 }
+                gr.Dispose();
+                // A font fitted on an earlier hover is released; the starting font is kept.
+                Font oldFont = Font;
                 Font = curTestFont;
+                if (oldFont != curFont) {
+                    oldFont.Dispose();
+                }
                 Text = sText;
             }
         }

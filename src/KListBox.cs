@@ -124,8 +124,11 @@ namespace ZaltaNix
                 // Draw the item text after any icon
                 if (e.Index >= 0)
                 {
-                    g.DrawString(Items[e.Index].ToString(), e.Font, new SolidBrush(e.ForeColor),
-                        new Rectangle(e.Bounds.X + iconOffset, e.Bounds.Y, e.Bounds.Width - iconOffset, e.Bounds.Height));
+                    using (Brush textBrush = new SolidBrush(e.ForeColor))
+                    {
+                        g.DrawString(Items[e.Index].ToString(), e.Font, textBrush,
+                            new Rectangle(e.Bounds.X + iconOffset, e.Bounds.Y, e.Bounds.Width - iconOffset, e.Bounds.Height));
+                    }
                 }
             }
         }
