@@ -30,6 +30,8 @@ namespace ZaltaNix.Tests
             form.Text = "Caption";
             form.StartPosition = FormStartPosition.Manual;
             form.Bounds = new Rectangle(100, 100, 300, 200);
+            // The real pointer is kept off the form, so that only the test's mouse events reach it.
+            Cursor.Position = Point.Empty;
             Button child = new Button();
             form.Controls.Add(child);
             form.Show();
@@ -60,6 +62,8 @@ namespace ZaltaNix.Tests
             KForm form = new KForm();
             form.StartPosition = FormStartPosition.Manual;
             form.Bounds = new Rectangle(100, 100, 300, 200);
+            // The real pointer is kept off the form, so that only the test's mouse events reach it.
+            Cursor.Position = Point.Empty;
             TextBox box = new TextBox();
             form.Controls.Add(box);
             form.Show();
