@@ -32,6 +32,8 @@ namespace ZaltaNix.Tests
             form.Text = "Caption";
             form.StartPosition = FormStartPosition.Manual;
             form.Bounds = new Rectangle(100, 100, 300, 200);
+            // The real pointer is kept off the form, so that only the test's mouse events reach it.
+            Cursor.Position = Point.Empty;
             Button child = new Button();
             form.Controls.Add(child);
             form.Show();
@@ -54,6 +56,44 @@ namespace ZaltaNix.Tests
             Assert.Equal(new Point(110, 95), form.Location);
             Assert.Equal(220, form.Height);
             form.Close();
+        }
+
+        [Fact]
+        public void KFormStaysActiveWithAFocusedChildKeepsTheEdgeItResizesAndClosesOnEscape()
+        {
+            KForm form = new KForm();
+            form.StartPosition = FormStartPosition.Manual;
+            form.Bounds = new Rectangle(100, 100, 300, 200);
+            // The real pointer is kept off the form, so that only the test's mouse events reach it.
+            Cursor.Position = Point.Empty;
+            TextBox box = new TextBox();
+            form.Controls.Add(box);
+            form.Show();
+            Application.DoEvents();
+            form.Focus();
+            box.Focus();
+            Application.DoEvents();
+            TitleBar title = ControlInput.Private<TitleBar>(form, "titlePanel");
+            Assert.True(title.Enabled);
+
+            // A move of more than the thin top strip in one step still resizes from the top.
+            ControlInput.Drag(title, 150, 1, 150, 11);
+            Assert.Equal(new Point(100, 110), form.Location);
+            Assert.Equal(190, form.Height);
+            // The bottom panel stays put as the right corner widens the form.
+            Panel bottom = ControlInput.Private<Panel>(form, "pnBottom");
+            ControlInput.Raise(bottom, "OnMouseDown", new MouseEventArgs(MouseButtons.Left, 1, 298, 1, 0));
+            ControlInput.Raise(bottom, "OnMouseMove", new MouseEventArgs(MouseButtons.Left, 0, 308, 1, 0));
+            ControlInput.Raise(bottom, "OnMouseMove", new MouseEventArgs(MouseButtons.Left, 0, 309, 1, 0));
+            ControlInput.Raise(bottom, "OnMouseUp", new MouseEventArgs(MouseButtons.Left, 1, 309, 1, 0));
+            Assert.Equal(311, form.Width);
+
+            bool closed = false;
+            form.FormClosed += delegate { closed = true; };
+            typeof(Form).GetMethod("ProcessDialogKey", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic)
+                .Invoke(form, new object[] { Keys.Escape });
+            Application.DoEvents();
+            Assert.True(closed);
         }
 
         [Fact]
@@ -106,6 +146,7 @@ namespace ZaltaNix.Tests
             second.Location = new Point(0, 40);
             KButton fit = new KButton(ECustomControlType.ButtonFitImage);
             fit.Location = new Point(0, 80);
+            fit.Size = new Size(24, 24);
             Form form = TestForms.Show(reset, first, second, fit);
             Assert.Equal(SkinColor("ButtonsReset"), TestForms.Paint(reset).GetPixel(40, 15));
             reset.ControlType = ECustomControlType.ButtonProcess;
@@ -128,6 +169,19 @@ namespace ZaltaNix.Tests
             Assert.True(second.IsSelectePushButton);
             Assert.False(first.IsSelectePushButton);
             Assert.Equal(SkinColor("ButtonPush3_Light"), TestForms.Paint(second).GetPixel(second.Width / 2, second.Height / 2));
+            form.Close();
+        }
+
+        [Fact]
+        public void KButtonImageButtonDrawsItsGlyphAtTheGlyphsSize()
+        {
+            KButton zoom = new KButton(ECustomControlType.ButtonZoomInImage);
+            zoom.Size = new Size(60, 40);
+            Form form = TestForms.Show(zoom);
+            Color glyph = SkinColor(ControlImages.GetSkinDependentFileName("ButtonsZoomInGlyph", zoom.ColorScheme == ECustomControlColorScheme.Dark));
+            Bitmap painted = TestForms.Paint(zoom);
+            Assert.Equal(glyph, painted.GetPixel(12, 12));
+            Assert.NotEqual(glyph, painted.GetPixel(45, 30));
             form.Close();
         }
 
