@@ -138,6 +138,10 @@ namespace ZaltaNix
                     originalSizeTexts.Insert(2, LocalText.TextResizeOptionMlsHiRes);
                 }
                 firstSize = firstSize + 2;
+            } else {
+                // An image of another shape drops the entries an earlier 4:3 one added.
+                originalSizeTexts.Remove(LocalText.TextResizeOptionMlsHiRes);
+                originalSizeTexts.Remove(LocalText.TextResizeOptionMlsStandard);
             }
 
             resizeSizes = new Size[originalSizeTexts.Count];
@@ -163,7 +167,7 @@ namespace ZaltaNix
         }
 
         /// <summary>
-        /// Must be called before the list is used; items are only added, never removed.
+        /// Must be called before the list is used; items beyond this image's sizes are removed.
         /// </summary>
         public void FormatTextForSize(Size imgOriginalSize)
         {
@@ -175,6 +179,11 @@ namespace ZaltaNix
                 }
                 cbxResizeSizes.Items[i] = string.Format(originalSizeTexts[i], resizeSizes[i].Width, resizeSizes[i].Height);
             }
+            cbxResizeSizes.SelectedIndexChanged -= new EventHandler(HandleSizeIndexChanged);
+            while (cbxResizeSizes.Items.Count > resizeSizes.Length) {
+                cbxResizeSizes.Items.RemoveAt(resizeSizes.Length);
+            }
+            cbxResizeSizes.SelectedIndexChanged += new EventHandler(HandleSizeIndexChanged);
             SetStickySettings();
         }
 

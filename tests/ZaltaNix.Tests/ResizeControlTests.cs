@@ -91,6 +91,13 @@ namespace ZaltaNix.Tests
                 Assert.Equal("Low resolution (1024 pixels)", Sizes(control).Items[4]);
                 Sizes(control).SelectedIndex = 4;
                 Assert.Equal(new Size(1024, 768), control.SizeToResizeTo);
+
+                // A 3:2 image after it drops the two MLS entries.
+                control.FormatTextForSize(new Size(3000, 2000));
+                Assert.Equal(5, Sizes(control).Items.Count);
+                Assert.Equal("Low resolution (1024 pixels)", Sizes(control).Items[2]);
+                Sizes(control).SelectedIndex = 2;
+                Assert.Equal(new Size(1024, 682), control.SizeToResizeTo);
             }
         }
 
