@@ -25,19 +25,28 @@ namespace ZaltaNix.Tests
             return ControlInput.Private<FormWindowState>(form, "window_state");
         }
 
-        [Fact]
-        public void KFormMovesResizesAndHoldsControlsInItsMainPanel()
+        /// <summary>
+        /// A KForm at (100, 100) sized 300 x 200 holding the child, shown with the real pointer kept
+        /// off it, so that only the test's mouse events reach it.
+        /// </summary>
+        private static KForm ShowKForm(Control child)
         {
             KForm form = new KForm();
             form.Text = "Caption";
             form.StartPosition = FormStartPosition.Manual;
             form.Bounds = new Rectangle(100, 100, 300, 200);
-            // The real pointer is kept off the form, so that only the test's mouse events reach it.
             Cursor.Position = Point.Empty;
-            Button child = new Button();
             form.Controls.Add(child);
             form.Show();
             Application.DoEvents();
+            return form;
+        }
+
+        [Fact]
+        public void KFormMovesResizesAndHoldsControlsInItsMainPanel()
+        {
+            Button child = new Button();
+            KForm form = ShowKForm(child);
 
             Assert.Equal(FormBorderStyle.None, form.FormBorderStyle);
             Panel mainPanel = ControlInput.Private<Panel>(form, "mainPanel");
@@ -61,15 +70,8 @@ namespace ZaltaNix.Tests
         [Fact]
         public void KFormStaysActiveWithAFocusedChildKeepsTheEdgeItResizesAndClosesOnEscape()
         {
-            KForm form = new KForm();
-            form.StartPosition = FormStartPosition.Manual;
-            form.Bounds = new Rectangle(100, 100, 300, 200);
-            // The real pointer is kept off the form, so that only the test's mouse events reach it.
-            Cursor.Position = Point.Empty;
             TextBox box = new TextBox();
-            form.Controls.Add(box);
-            form.Show();
-            Application.DoEvents();
+            KForm form = ShowKForm(box);
             form.Focus();
             box.Focus();
             Application.DoEvents();
@@ -90,7 +92,7 @@ namespace ZaltaNix.Tests
 
             bool closed = false;
             form.FormClosed += delegate { closed = true; };
-            typeof(Form).GetMethod("ProcessDialogKey", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic)
+            typeof(Form).GetMethod("ProcessDialogKey", BindingFlags.Instance | BindingFlags.NonPublic)
                 .Invoke(form, new object[] { Keys.Escape });
             Application.DoEvents();
             Assert.True(closed);
