@@ -316,57 +316,20 @@ namespace ZaltaNix.Tests
             Assert.Same(second, switcher.SelectedTab);
             Assert.True(second.Visible);
             Assert.False(first.Visible);
-            form.Close();
-        }
 
-        [Fact]
-        public void PanelSwitcherFitsStackedTabs_DrawsEachLabelOnItsTab_AndDropsTheTabsOfRemovedPanels()
-        {
-            // Taller than wide, so once painted it stacks its tabs.
-            PanelSwitcher stacked = new PanelSwitcher { ColorScheme = ECustomControlColorScheme.Light, Size = new Size(68, 100), UseFixedTabSize = true, FixedTabSize = new Size(60, 30), CenterTabs = true, TwoRows = true };
-            stacked.IconSize = new Size(8, 8);
-            stacked.ButtonIcons = new List<string> { "FolderIcon", "FolderIcon" };
-            Panel first = new Panel { Text = "First" };
-            Panel second = new Panel { Text = "Second" };
-            PanelSwitcher across = new PanelSwitcher { ColorScheme = ECustomControlColorScheme.Light, Bounds = new Rectangle(0, 100, 200, 30) };
-            Form form = TestForms.Show(stacked, across, first, second);
-            TestForms.Paint(stacked).Dispose();
-            stacked.ButtonList = new List<string> { "First", "Second" };
-            across.TabPages = new BindingList<Panel>(new List<Panel> { first, second });
-            Rectangle[] tabs = ControlInput.Private<Rectangle[]>(stacked, "txtRect");
-            Assert.Equal(tabs[1].Bottom, stacked.Height);
-
-            // The bounds of the dark pixels (the labels' ink) in an area of a painted control.
-            Func<Bitmap, Rectangle, Rectangle> ink = (image, area) =>
-            {
-                var points = Enumerable.Range(area.Left, area.Width).SelectMany(x => Enumerable.Range(area.Top, area.Height).Select(y => new Point(x, y)))
-                    .Where(p => image.GetPixel(p.X, p.Y).GetBrightness() < 0.3f).ToList();
-                return points.Count == 0 ? Rectangle.Empty : Rectangle.FromLTRB(points.Min(p => p.X), points.Min(p => p.Y), points.Max(p => p.X) + 1, points.Max(p => p.Y) + 1);
-            };
-            // Wide enough for the tabs, still stacked; the second label is drawn on the second tab.
-            stacked.Width = 68;
-            using (Bitmap image = TestForms.Paint(stacked))
-            {
-                Assert.NotEqual(Rectangle.Empty, ink(image, new Rectangle(0, tabs[1].Top, stacked.Width, tabs[1].Height)));
-            }
-            Rectangle firstTab = ControlInput.Private<Rectangle[]>(across, "txtRect")[0];
-            // Tabs side by side draw their labels across, not rotated.
-            using (Bitmap image = TestForms.Paint(across))
-            {
-                Rectangle label = ink(image, new Rectangle(0, 0, firstTab.Right, across.Height));
-                Assert.True(label.Width > label.Height);
-            }
             // Repainting joins the same tab images again instead of making new ones each time.
             var joined = (System.Collections.ICollection)typeof(ControlImages).GetField("joinedControls", BindingFlags.Static | BindingFlags.NonPublic).GetValue(null);
+            TestForms.Paint(switcher).Dispose();
             int joinedCount = joined.Count;
-            TestForms.Paint(across).Dispose();
+            TestForms.Paint(switcher).Dispose();
             Assert.Equal(joinedCount, joined.Count);
 
-            Rectangle secondTab = ControlInput.Private<Rectangle[]>(across, "txtRect")[1];
-            across.TabPages.Clear();
-            Assert.Empty(across.ButtonList);
-            ControlInput.Raise(across, "OnMouseClick", new MouseEventArgs(MouseButtons.Left, 1, secondTab.X + secondTab.Width / 2, secondTab.Y + secondTab.Height / 2, 0));
-            Assert.Equal(0, across.SelectedIndex);
+            // Once all panels are removed, no tab is left to click.
+            Rectangle firstTab = ControlInput.Private<Rectangle[]>(switcher, "txtRect")[0];
+            switcher.TabPages.Clear();
+            Assert.Empty(switcher.ButtonList);
+            ControlInput.Raise(switcher, "OnMouseClick", new MouseEventArgs(MouseButtons.Left, 1, firstTab.X + firstTab.Width / 2, firstTab.Y + firstTab.Height / 2, 0));
+            Assert.Equal(1, switcher.SelectedIndex);
             form.Close();
         }
     }

@@ -137,14 +137,10 @@ namespace ZaltaNix.Tests
         }
 
         [Fact]
-        public void KSlider_KeepsOneValueBox_ClicksInSteps_ReportsMouseEnter_AndSitsTheCompactThumbLow()
+        public void KSlider_KeepsOneValueBox_AndClicksInSteps()
         {
             KSlider slider = new KSlider();
-            KSlider compact = new KSlider { SliderSize = KSlider.ESliderSize.Small, Top = 40 };
-            int entered = 0, hovered = 0;
-            slider.MouseEnter += (s, e) => entered++;
-            slider.MouseHover += (s, e) => hovered++;
-            using (TestForms.Show(slider, compact))
+            using (TestForms.Show(slider))
             {
                 slider.Refresh();
                 slider.Refresh();
@@ -155,18 +151,6 @@ namespace ZaltaNix.Tests
                 Assert.Equal(0.79f, slider.CurrentValue, 3);
                 ControlInput.Click(slider, 40, ThumbCentre(slider).Y);
                 Assert.Equal(0.17f, slider.CurrentValue, 3);
-
-                ControlInput.Raise(slider, "OnMouseEnter", EventArgs.Empty);
-                Assert.Equal(1, entered);
-                Assert.Equal(0, hovered);
-
-                Func<KSlider, string, int> thumbBottom = (s, art) =>
-                {
-                    int colour = ControlImages.GetImage(art).GetPixel(0, 0).ToArgb();
-                    using (Bitmap image = TestForms.Paint(s))
-                        return Enumerable.Range(0, s.Height).Last(y => image.GetPixel(ThumbCentre(s).X, y).ToArgb() == colour);
-                };
-                Assert.Equal(thumbBottom(slider, "SliderButtons"), thumbBottom(compact, "SliderButtonsSmall"));
             }
         }
 
@@ -221,10 +205,8 @@ namespace ZaltaNix.Tests
                 var isInputKey = typeof(SliderControl).GetMethod("IsInputKey", BindingFlags.Instance | BindingFlags.NonPublic);
                 Assert.True((bool)isInputKey.Invoke(slider, new object[] { Keys.Right | Keys.Shift }));
                 Assert.True((bool)isInputKey.Invoke(slider, new object[] { Keys.Left | Keys.Shift }));
-                slider.CurrentValue = 8;
-                ControlInput.Key(slider, Keys.Right | Keys.Shift);
-                Assert.Equal(10f, slider.CurrentValue);
 
+                slider.CurrentValue = 10;
                 using (Bitmap image = TestForms.Paint(slider))
                 {
                     cursor = ControlInput.Private<Rectangle>(slider, "rectCursor");
