@@ -130,18 +130,14 @@ namespace ZaltaNix
         private void SetResizeSizes()
         {
             int firstSize = 2;
+            // Entries an earlier call added are dropped first, so each call lists them once at most.
+            originalSizeTexts.Remove(LocalText.TextResizeOptionMlsHiRes);
+            originalSizeTexts.Remove(LocalText.TextResizeOptionMlsStandard);
             if (ShowMls) {
-                // Inserting at 2 twice puts the hi-res entry before the standard one; a second call
-                // finds them there and adds nothing.
-                if (!originalSizeTexts.Contains(LocalText.TextResizeOptionMlsHiRes)) {
-                    originalSizeTexts.Insert(2, LocalText.TextResizeOptionMlsStandard);
-                    originalSizeTexts.Insert(2, LocalText.TextResizeOptionMlsHiRes);
-                }
+                // Inserting at 2 twice puts the hi-res entry before the standard one.
+                originalSizeTexts.Insert(2, LocalText.TextResizeOptionMlsStandard);
+                originalSizeTexts.Insert(2, LocalText.TextResizeOptionMlsHiRes);
                 firstSize = firstSize + 2;
-            } else {
-                // An image of another shape drops the entries an earlier 4:3 one added.
-                originalSizeTexts.Remove(LocalText.TextResizeOptionMlsHiRes);
-                originalSizeTexts.Remove(LocalText.TextResizeOptionMlsStandard);
             }
 
             resizeSizes = new Size[originalSizeTexts.Count];
