@@ -138,7 +138,7 @@ namespace ZaltaNix
             {
                 // Only the Small value selects the compact images; any other value is treated as
                 // Normal.
-                isSmall = value == ESliderSize.Small ? true : false;
+                isSmall = value == ESliderSize.Small;
             }
         }
 
@@ -321,7 +321,7 @@ namespace ZaltaNix
             rectRight = new Rectangle(new Point(Size.Width - imageRight.Width, 0), imageRight.Size);
             // The track spans the control width minus one cursor width, so the thumb can reach
             // both ends without being clipped.
-            trailWidth = Size.Width - (int)CursorWidth;
+            trailWidth = Size.Width - CursorWidth;
             // Both value events trigger a repaint, so any handler attached later sees the control
             // already redrawn.
             SliderValueChanging += new SliderValueHandler(ValueChange);
@@ -366,7 +366,7 @@ namespace ZaltaNix
             base.OnResize(e);
             // trailWidth must follow the width, because every pixel-to-value mapping divides by
             // it.
-            trailWidth = Size.Width - (int)CursorWidth;
+            trailWidth = Size.Width - CursorWidth;
         }
 
         /// <summary>
@@ -713,7 +713,7 @@ namespace ZaltaNix
             txtVal.Multiline = true;
             // The box height is the scaled text height plus 2 scaled pixels. If the X-scaled
             // height falls below 15 scaled pixels, the Y ratio is used instead.
-            txtVal.Size = new Size(width, (int)((int)(GraphicsUtils.DpiRatioX * TextHeight) < (int)(15 * GraphicsUtils.DpiRatioX) ? (int)(TextHeight * GraphicsUtils.DpiRatioY) : (int)(TextHeight * GraphicsUtils.DpiRatioX)) + (int)(2 * GraphicsUtils.DpiRatioX));
+            txtVal.Size = new Size(width, ((int)(GraphicsUtils.DpiRatioX * TextHeight) < (int)(15 * GraphicsUtils.DpiRatioX) ? (int)(TextHeight * GraphicsUtils.DpiRatioY) : (int)(TextHeight * GraphicsUtils.DpiRatioX)) + (int)(2 * GraphicsUtils.DpiRatioX));
             // A trailing "%" from the label function is removed, so only the number is edited.
             txtVal.Text = LabelFunction(curValue).EndsWith("%") ? LabelFunction(curValue).Substring(0, LabelFunction(curValue).Length - 1) : LabelFunction(curValue);
             txtVal.Visible = true;
@@ -926,14 +926,14 @@ namespace ZaltaNix
             inDragMode = true;
 
             // Converts the finger position back to the thumb's left edge plus half of its width.
-            int xPos = args.NewPosition.X - args.Offset.X + (int)(imageCursor.Size.Width / 2) + 1;
+            int xPos = args.NewPosition.X - args.Offset.X + imageCursor.Size.Width / 2 + 1;
             if (xPos < 0)
                 xPos = 0;
             if (xPos > trailWidth)
                 xPos = trailWidth;
             // xPos * valueRange / trailWidth is integer division, so the value snaps to whole
             // steps. Example: 90 * 100 / 187 = 48, which with step 0.01 gives 0.48.
-            float newVal = (float)(xPos * valueRange / trailWidth * smallValue) + minValue;
+            float newVal = xPos * valueRange / trailWidth * smallValue + minValue;
             if (args.GestureFinished)
             {
                 RaiseValueChanged();
@@ -962,7 +962,7 @@ namespace ZaltaNix
                 if (xPos < 0) xPos = 0;
                 if (xPos > width) xPos = width;
                 // Integer division snaps the value to whole steps, as in TouchPanned.
-                float newVal = (float)(xPos * valueRange / width * smallValue) + minValue;
+                float newVal = xPos * valueRange / width * smallValue + minValue;
                 if (curValue != newVal)
                 {
                     curValue = newVal;
@@ -1384,7 +1384,7 @@ namespace ZaltaNix
                 int diff = (int)(4 * GraphicsUtils.DpiRatioX);
                 int total = outerRect.Width - 1 - 2 * diff;
                 float increment2 = (float)total / (float)range;
-                float increment = (float)increment2 / (float)divisions;
+                float increment = increment2 / (float)divisions;
                 // A float step; rounding can drop the last mark if the accumulated position passes
                 // the right limit.
                 for (float i = outerRect.X + diff; i <= outerRect.Width + outerRect.X - diff; i += increment)
