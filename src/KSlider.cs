@@ -1370,8 +1370,8 @@ namespace ZaltaNix
             if (showScale)
             {
                 // With range 1 and 10 divisions the loop draws 11 marks: every tenth mark,
-                // including the first and the last, uses the image in gradientSmallToDraw and the
-                // others use gradientBigToDraw.
+                // including the first and the last, uses the image in gradientBigToDraw and the
+                // others use gradientSmallToDraw.
                 int range = 1;
                 int divisions = 10;
                 int n = 0;
@@ -1379,8 +1379,8 @@ namespace ZaltaNix
                 Bitmap gradientSmall = isSmall ? imageSmallGraduationSmall : imageGraduationSmall;
                 Bitmap gradientBigD = isSmall ? imageSmallGraduationBigDisabled : imageGraduationBigDisabled;
                 Bitmap gradientSmallD = isSmall ? imageSmallGraduationSmallDisabled : imageGraduationSmallDisabled;
-                Bitmap gradientSmallToDraw = Enabled ? gradientBig : gradientBigD;
-                Bitmap gradientBigToDraw = Enabled ? gradientSmall : gradientSmallD;
+                Bitmap gradientBigToDraw = Enabled ? gradientBig : gradientBigD;
+                Bitmap gradientSmallToDraw = Enabled ? gradientSmall : gradientSmallD;
                 int diff = (int)(4 * GraphicsUtils.DpiRatioX);
                 int total = outerRect.Width - 1 - 2 * diff;
                 float increment2 = (float)total / (float)range;
@@ -1389,7 +1389,7 @@ namespace ZaltaNix
                 // the right limit.
                 for (float i = outerRect.X + diff; i <= outerRect.Width + outerRect.X - diff; i += increment)
                 {
-                    Bitmap toDraw = (n % divisions == 0) ? gradientSmallToDraw : gradientBigToDraw;
+                    Bitmap toDraw = (n % divisions == 0) ? gradientBigToDraw : gradientSmallToDraw;
                     float xx = i - toDraw.Width / 2;
                     PointF point = new PointF(xx, rectCursor.Top - (int)(4 * GraphicsUtils.DpiRatioX));
                     g.DrawImage(toDraw, Point.Round(point));
