@@ -629,7 +629,7 @@ namespace ZaltaNix
                         || ControlType == ECustomControlType.DisclosureArrowButton
                         || ControlType == ECustomControlType.DisclosureButton
                         || ControlType == ECustomControlType.DisclosureButtonAdOptions)
-                        fontBrush = new SolidBrush(Color.FromArgb(230, 230, 230));
+                        fontBrush = new SolidBrush(QuarevelConstants.ColorForeLight);
                     else
                         fontBrush = new SolidBrush(QuarevelConstants.ColorForeDark);
                 }
