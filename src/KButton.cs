@@ -594,15 +594,15 @@ namespace ZaltaNix
             }
 
             Form parentForm = this.FindForm();
-            bool isDisabledOnBrighterBkgnd;
+            bool isOnBrighterBkgnd;
             // Without a form the light-background font colours are chosen.
             if (parentForm != null)
-                isDisabledOnBrighterBkgnd = parentForm.BackColor.GetBrightness() > 0.5;
+                isOnBrighterBkgnd = parentForm.BackColor.GetBrightness() > 0.5;
             else
-                isDisabledOnBrighterBkgnd = true;
+                isOnBrighterBkgnd = true;
 
             Brush fontBrush;
-            if (isDisabledOnBrighterBkgnd)
+            if (isOnBrighterBkgnd)
             {
                 fontBrush = this.Enabled ?
                     ((ControlType == ECustomControlType.DisclosureButton
