@@ -273,9 +273,9 @@ namespace ZaltaNix
             //
             // Controls
             //
-            this.Controls.Add((Control)this.pnlCorner);
-            this.Controls.Add((Control)this.scrollHorizontal);
-            this.Controls.Add((Control)this.scrollVertical);
+            this.Controls.Add(this.pnlCorner);
+            this.Controls.Add(this.scrollHorizontal);
+            this.Controls.Add(this.scrollVertical);
             //
             // Scrollable Displayable Image Control
             //
