@@ -246,8 +246,7 @@ namespace ZaltaNix
 				// reported as None.
 				if (ex is CantOpenImageException)
 				{
-					CantOpenImageException ex2 = ex as CantOpenImageException;
-					throw ex2;
+					throw ex;
 				}
 
 				System.Windows.Forms.MessageBox.Show(LocalText.TextMsgErrLoad + ex.Message);
@@ -334,7 +333,7 @@ namespace ZaltaNix
 
 				heightLongestImage += singleImage ? 20 : 0;
 
-				bool mustCreateThumbnail = false;
+				bool thumbnailLoaded = false;
 
 				if (isThumbnail)
 				{
@@ -405,7 +404,7 @@ namespace ZaltaNix
 
 							dr[colImage] = thumb.GetAsBitmap();
 
-							mustCreateThumbnail = true;
+							thumbnailLoaded = true;
 
 							// The thumbnail carries the source metadata and colour profile,
 							// because CheckablePhotos hands thumbnails out in place of the photos.
@@ -419,14 +418,14 @@ namespace ZaltaNix
 					catch (Exception ex)
 					{
 						MiscUtils.TraceMsg("Got unhandled exception trying to build thumbnail at index {0}: {1}", i, ex.ToString());
-						mustCreateThumbnail = false;
+						thumbnailLoaded = false;
 					}
 				}
 
-				if (!mustCreateThumbnail)
+				if (!thumbnailLoaded)
 				{
 					// One failure sets the flag for the whole load; it is never cleared here.
-					this.ThumbnailsCouldNotBeLoaded = !mustCreateThumbnail;
+					this.ThumbnailsCouldNotBeLoaded = !thumbnailLoaded;
 				}
 
 				if (dr[colImage] is Bitmap)
@@ -504,27 +503,27 @@ namespace ZaltaNix
 			evInterval = ratio - evIntervalInteger;
 			evIntervalDecimals = (int) evInterval;
 
-			int b = 0;
+			int fractionStep = 0;
 
 			if (evIntervalDecimals < 0.2)
 			{
-				b = 0;
+				fractionStep = 0;
 			}
 			else if (evIntervalDecimals < 0.4)
 			{
-				b = 1;
+				fractionStep = 1;
 			}
 			else if (evIntervalDecimals < 0.6)
 			{
-				b = 2;
+				fractionStep = 2;
 			}
 			else if (evIntervalDecimals < 0.8)
 			{
-				b = 3;
+				fractionStep = 3;
 			}
 			else
 			{
-				b = 4;
+				fractionStep = 4;
 			}
 
 			if (evIntervalInteger > 0)
@@ -533,7 +532,7 @@ namespace ZaltaNix
 				// spacing of 2 with no fraction gives index 2 * 4 - 1 + 0 = 7.
 				evIntervalInteger = (evIntervalInteger * 4) - 1;
 			}
-			evIntervalInteger += b;
+			evIntervalInteger += fractionStep;
 
 			if (evIntervalInteger < 0)
 			{
@@ -1055,8 +1054,7 @@ namespace ZaltaNix
 				// 1, 0, -1, -2, and the row ranked first by colOrder gets the highest value.
 				// Integer division means an even count is not symmetric, e.g. 4 photos give 2, 1,
 				// 0, -1.
-				float valmin = (photos.Length / 2) * val;
-				float startValue = valmin;
+				float startValue = (photos.Length / 2) * val;
 
 				float[] tabValues = new float[photos.Length];
 
