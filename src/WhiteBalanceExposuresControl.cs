@@ -53,8 +53,8 @@ namespace ZaltaNix
         private EWhiteBalance CurrentBalance {
             get {
                 // With no selection (SelectedIndex -1) this falls back to the first preset.
-                if (cbxWhiteBalance.SelectedIndex >= 0) return (EWhiteBalance)WhiteBalanceHelper.WhiteBalanceValues[cbxWhiteBalance.SelectedIndex];
-                else return (EWhiteBalance)WhiteBalanceHelper.WhiteBalanceValues[0];
+                if (cbxWhiteBalance.SelectedIndex >= 0) return WhiteBalanceHelper.WhiteBalanceValues[cbxWhiteBalance.SelectedIndex];
+                else return WhiteBalanceHelper.WhiteBalanceValues[0];
             }
             set {
                 // A value missing from WhiteBalanceValues leaves the selection unchanged.
@@ -74,20 +74,20 @@ namespace ZaltaNix
         private int Temperature {
             get {
                 EWhiteBalance wb = CurrentBalance;
-                int d = 0;
+                int temperature = 0;
                 // Only the final branch reads the text box; a parse failure gives -3.
                 if (wb == EWhiteBalance.EWBTemperature) {
-                    d = 0;
+                    temperature = 0;
                 } else if (wb == EWhiteBalance.EWBAtCursor) {
-                    d = (int)EWhiteBalance.EWBAtCursor;
+                    temperature = (int)EWhiteBalance.EWBAtCursor;
                 } else {
                     try {
-                        d = int.Parse(this.txtTemperature.Text);
+                        temperature = int.Parse(this.txtTemperature.Text);
                     } catch (FormatException) {
-                        d = -3;
+                        temperature = -3;
                     }
                 }
-                return d;
+                return temperature;
             }
             set {
                 // Zero and negative values, such as the numeric value of a preset passed in on
