@@ -7,7 +7,7 @@ namespace ZaltaNix
     public partial class CheckExposuresControl : UserControl, IMessageFilter {
         private const int WM_MOUSEWHEEL = 522;
         private bool hideInternalTooltip;
-        private ToolTip inlineTooltip;
+        private ToolTip fallbackTooltip;
         public event EventHandler CheckExposureClick {
             add {
                 this.btnCheckExposures.Click += value;
@@ -63,10 +63,10 @@ namespace ZaltaNix
                 // The fallback tooltip is created only when hiding is switched on; switching it
                 // back off does not remove a tooltip that was already attached.
                 if (value) {
-                    if (this.inlineTooltip == null) {
-                        this.inlineTooltip = new ToolTip();
+                    if (this.fallbackTooltip == null) {
+                        this.fallbackTooltip = new ToolTip();
                     }
-                    this.inlineTooltip.SetToolTip(this.chkDefaultToRE, this.lblHelpPresetsRE.Text);
+                    this.fallbackTooltip.SetToolTip(this.chkDefaultToRE, this.lblHelpPresetsRE.Text);
                 }
                 this.hideInternalTooltip = value;
             }
