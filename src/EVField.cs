@@ -12,32 +12,32 @@ namespace ZaltaNix
         {
             Int32 i = (Int32)value;
             float fi = (float)i;
-            float fi2 = value - fi;
+            float fraction = value - fi;
 
-            if (fi2 < 0.0)
+            if (fraction < 0.0)
             { 
-                fi2 = -fi2;
+                fraction = -fraction;
             }
 
             // Values within 0.001 of a whole number are printed without snapping.
             float newVal = value;
-            if (Math.Abs(fi2) > 0.001f)
+            if (Math.Abs(fraction) > 0.001f)
             {
                 if (newVal < 0) newVal = -newVal;
                 if (fi < 0) fi = -fi;
 
                 // Snaps the fraction to 0, 1/3, 1/2, 2/3 or 1. For example 1.45 has fraction 0.45,
                 // which falls between 2/5 and 3/5 and gives +1.50; -0.7 gives -0.67.
-                if ((float)fi2 > 0.0f && (float)fi2 < ( 1F / 6F) )
+                if (fraction > 0.0f && fraction < ( 1F / 6F) )
                     newVal = fi;
                 else 
-                    if ((float)fi2 < ( 2F / 5F) )
+                    if (fraction < ( 2F / 5F) )
                         newVal = fi + (1F / 3F);
                     else
-                        if ((float)fi2 < ( 3F / 5F) )
+                        if (fraction < ( 3F / 5F) )
                             newVal = fi + (1F / 2F);
                         else 
-                            if ((float)fi2 < ( 5F / 6F) )
+                            if (fraction < ( 5F / 6F) )
                                 newVal = fi + (2F / 3F);
                             else
                                 newVal = (fi+1);
