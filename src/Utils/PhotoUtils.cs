@@ -22,18 +22,18 @@ namespace ZaltaNix.Utils
 
 
                 //get sign, and save it
-                float xx = ev;
+                float magnitude = ev;
                 // Snapping works on the magnitude, so negative and positive values use the same
                 // buckets. The sign is restored afterwards.
-                if (xx < 0)
-                    xx = -xx;
+                if (magnitude < 0)
+                    magnitude = -magnitude;
 
                 //get integer
-                int intEv = (int)xx;
+                int intEv = (int)magnitude;
 
 
                 //get remainder
-                float decimalPart = xx - intEv;
+                float decimalPart = magnitude - intEv;
                 
                 //remove sign for decimal comparison
                 if (decimalPart < 0)
@@ -120,16 +120,16 @@ namespace ZaltaNix.Utils
 
 
                 //get sign, and save it
-                float xx = ev;
-                if (xx < 0)
-                    xx = -xx;
+                float magnitude = ev;
+                if (magnitude < 0)
+                    magnitude = -magnitude;
 
                 //get integer
-                int intEv = (int)xx;
+                int intEv = (int)magnitude;
 
 
                 //get remainder
-                float decimalPart = xx - intEv;
+                float decimalPart = magnitude - intEv;
 
                 //remove sign for decimal comparison
                 if (decimalPart < 0)
