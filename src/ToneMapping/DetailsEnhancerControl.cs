@@ -127,8 +127,7 @@ public class DetailsEnhancerControl : ToneMappingControl {
 		InitializeComponent();
 		
 		// + any initialization after the InitializeComponent call
-		Padding pad = new Padding(5, 0, 0, 0);
-		dclAdvancedSettings.SetExpandButtonMargins(pad);
+		dclAdvancedSettings.SetExpandButtonMargins(new Padding(5, 0, 0, 0));
 		dclAdvancedSettings.TabStop = false;
 		panelHistogramDE.TabStop = histogramControlDE.TabStop = false;
 		
@@ -285,10 +284,10 @@ public class DetailsEnhancerControl : ToneMappingControl {
 		try {
 			// This flag stops SaveStickySettings from writing back to the registry while Expanded
 			// is being restored. Setting Expanded raises ExpandedChanged, which saves. The finally
-			// block clears the flag even if the registry read or the cast fails.
+			// block clears the flag even if the registry read fails.
 			this.restoringStickySettings = true;
 			this.dclAdvancedSettings.Expanded =
-				(bool)RegistryAccess.ToneMappingAdvancedSettingsDisclosed;
+				RegistryAccess.ToneMappingAdvancedSettingsDisclosed;
 		} finally {
 			this.restoringStickySettings = false;
 		}
