@@ -9,7 +9,7 @@ namespace ZaltaNix.Utils
         /// <summary>
         /// Delegate to change a boolean property of a control (visibility, enability,...)
         /// </summary>
-        private delegate void SetControlBooleanPropertyDelegate(Control control, Boolean visibility);
+        private delegate void SetControlBooleanPropertyDelegate(Control control, Boolean value);
 
         /// <summary>
         /// Thread safe method to set visibility of a control
