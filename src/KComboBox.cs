@@ -106,8 +106,7 @@ namespace ZaltaNix
                 // row is DropDownItemHeight tall; otherwise it is ItemHeight.
                 int height = Math.Min(MaxDropDownItems, Items.Count) * (DrawMode == DrawMode.OwnerDrawVariable ? DropDownItemHeight : ItemHeight);
                 int width = DropDownWidth;
-                Rectangle rect = new Rectangle(0, 0, width, height);
-                return rect;
+                return new Rectangle(0, 0, width, height);
             }
         }
 
@@ -244,23 +243,23 @@ namespace ZaltaNix
 
                 // The glyph size is scaled in whole steps of 2, 3 or 4 by DPI band rather than by
                 // the exact ratio. At a ratio of 1.25 it becomes 10x16.
-                Size checkSize = new Size(5, 8);
+                Size glyphSize = new Size(5, 8);
                 if (GraphicsUtils.DpiRatioX > 1)
                 {
                     if (GraphicsUtils.DpiRatioX <= 2)
                     {
-                        checkSize.Width *= 2;
-                        checkSize.Height *= 2;
+                        glyphSize.Width *= 2;
+                        glyphSize.Height *= 2;
                     }
                     else if (GraphicsUtils.DpiRatioX <= 3)
                     {
-                        checkSize.Width *= 3;
-                        checkSize.Height *= 3;
+                        glyphSize.Width *= 3;
+                        glyphSize.Height *= 3;
                     }
                     else
                     {
-                        checkSize.Width *= 4;
-                        checkSize.Height *= 4;
+                        glyphSize.Width *= 4;
+                        glyphSize.Height *= 4;
                     }
                 }
 
@@ -277,10 +276,10 @@ namespace ZaltaNix
                         bmp.Dispose();
                     }
                 }
-                imgGlyph = new Bitmap(ControlImages.GetImage(glyphFileName, true, 0, checkSize));
-                imgGlyphActive = new Bitmap(ControlImages.GetImage(glyphFileName, true, 1, checkSize));
-                imgGlyphPressed = new Bitmap(ControlImages.GetImage(glyphFileName, true, 2, checkSize));
-                imgGlyphDisabled = new Bitmap(ControlImages.GetImage(glyphFileName, true, 3, checkSize));
+                imgGlyph = new Bitmap(ControlImages.GetImage(glyphFileName, true, 0, glyphSize));
+                imgGlyphActive = new Bitmap(ControlImages.GetImage(glyphFileName, true, 1, glyphSize));
+                imgGlyphPressed = new Bitmap(ControlImages.GetImage(glyphFileName, true, 2, glyphSize));
+                imgGlyphDisabled = new Bitmap(ControlImages.GetImage(glyphFileName, true, 3, glyphSize));
 
                 // Checkbox images
                 Size checkBoxSize = ControlImages.GetImage(checkFileName, -1, false).Size;
@@ -292,7 +291,7 @@ namespace ZaltaNix
             }
         }
         /// <summary>
-        /// The button width is scaled in the same DPI bands as the check size. At ratio 2.5, a
+        /// The button width is scaled in the same DPI bands as the glyph size. At ratio 2.5, a
         /// normal-size control gets 13 * 3 = 39 pixels.
         /// </summary>
         private int GetRightButtonWidth(bool isSmall)
@@ -372,7 +371,7 @@ namespace ZaltaNix
                             // never gets the selection highlight.
                             bool isSeparator = item_str == "-";
 
-                            bool isSelectedFocused = isSelected && focused != false && !isSeparator;
+                            bool isSelectedFocused = isSelected && focused && !isSeparator;
                             // Draw these in the correct order
                             if (isSelectedFocused)
                             {
@@ -523,13 +522,13 @@ namespace ZaltaNix
                 sizeToRenderGlyph.Width,
                 sizeToRenderGlyph.Height);
 
-            Rectangle DestGlyphRect = new Rectangle(new Point(0, 0), img.Size);
+            Rectangle srcGlyphRect = new Rectangle(new Point(0, 0), img.Size);
 
             // Draw box
             gr.DrawImage(bm, 0, 0);
 
             // Draw glyph
-            gr.DrawImage(img, glyphRect, DestGlyphRect, GraphicsUnit.Pixel);
+            gr.DrawImage(img, glyphRect, srcGlyphRect, GraphicsUnit.Pixel);
 
             // Draw text
 
