@@ -153,8 +153,7 @@ namespace ZaltaNix
                 iconsList = new List<Image>();
                 for (int i = 0; i < buttonIcons.Count; i++)
                 {
-                    Image image = ControlImages.GetImage(buttonIcons[i]);
-                    iconsList.Add(image);
+                    iconsList.Add(ControlImages.GetImage(buttonIcons[i]));
                 }
             }
         }
@@ -407,9 +406,8 @@ namespace ZaltaNix
             // Draws into an offscreen bitmap and copies it over in one step to avoid flicker.
             Bitmap bmp = new Bitmap(Width, Height);
             Form form = this.FindForm();
-            // Brightness above 0.5 is treated here as the dark case: it turns off the bold tab and
-            // uses a black brush.
-            bool haveDarkFormBg = form != null && form.BackColor.GetBrightness() > 0.5;
+            // On a light form the selected tab is not bold and the text is drawn in black.
+            bool haveLightFormBg = form != null && form.BackColor.GetBrightness() > 0.5;
 
             var currentY =0;
             var currentX = 0;
@@ -434,7 +432,7 @@ namespace ZaltaNix
                     // afterwards. The fonts made here are disposed when replaced; one assigned
                     // through Font is left to its owner.
                     Font previousFont = ft;
-                    ft = new Font(ft, (selectedIndex == i && !haveDarkFormBg && isSelectedTabBold ? FontStyle.Bold : FontStyle.Regular));
+                    ft = new Font(ft, (selectedIndex == i && !haveLightFormBg && isSelectedTabBold ? FontStyle.Bold : FontStyle.Regular));
                     if (previousFont != base.Font)
                         previousFont.Dispose();
 
@@ -443,7 +441,7 @@ namespace ZaltaNix
                         : bmName + "_Dark";
 
                     Bitmap bm2 = ControlImages.BuildJoinedControl(ControlImages.SliceImage(ControlImages.GetImage(bmName2, drawShadow : true, direction: direction)), 
-                        new Size(this.UseFixedTabSize ? FixedTabSize.Width : this.Width - 8, rect.Height), false);
+                        new Size(this.UseFixedTabSize ? FixedTabSize.Width : this.Width - margin, rect.Height), false);
                     
                     // Stacked tabs are shifted right by spaceR; vertical tabs are drawn at the
                     // top.
@@ -467,7 +465,7 @@ namespace ZaltaNix
                     var scaledHeight = IconSize.Height * GraphicsUtils.DpiRatioX;
                     Size scaledIconSize = new Size((int)scaledWidth, (int)scaledHeight);
 
-                    Brush br = !haveDarkFormBg ? new SolidBrush(QuarevelConstants.ColorBackPanelLight) : Brushes.Black;
+                    Brush br = !haveLightFormBg ? new SolidBrush(QuarevelConstants.ColorBackPanelLight) : Brushes.Black;
 
                     if (CenterTabs)
                     {
@@ -523,7 +521,7 @@ namespace ZaltaNix
                         }
 
                     }
-                    if (!haveDarkFormBg)
+                    if (!haveLightFormBg)
                         br.Dispose();
 
                     if (isVertical)
