@@ -189,20 +189,17 @@ namespace ZaltaNix
         /// </summary>
         private void ControlMouseDown(object sender, EventArgs e)
         {
-            MouseEventArgs args = e as MouseEventArgs;
-            this.OnMouseDown(args);
+            this.OnMouseDown(e as MouseEventArgs);
         }
 
         private void ControlMouseMove(object sender, EventArgs e)
         {
-            MouseEventArgs args = e as MouseEventArgs;
-            this.OnMouseMove(args);
+            this.OnMouseMove(e as MouseEventArgs);
         }
 
         private void ControlMouseUp(object sender, EventArgs e)
         {
-            MouseEventArgs args = e as MouseEventArgs;
-            this.OnMouseUp(args);
+            this.OnMouseUp(e as MouseEventArgs);
         }
 
         private void ButtonCloseClick(object sender, EventArgs e)
