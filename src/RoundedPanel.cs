@@ -117,8 +117,7 @@ namespace ZaltaNix
             }
             else
             {
-                Bitmap im = ControlImages.GetImage(baseImageName);
-                images = ControlImages.SliceImage(im, cornerSize);
+                images = ControlImages.SliceImage(ControlImages.GetImage(baseImageName), cornerSize);
             }
         }
 
