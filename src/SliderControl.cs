@@ -422,7 +422,7 @@ namespace ZaltaNix
 		protected override void OnKeyDown(KeyEventArgs e)
 		{
 			base.OnKeyDown(e);
-			float bigInc = (e.Shift) ? bigValue : smallValue;
+			float step = (e.Shift) ? bigValue : smallValue;
 
 			if (e.KeyCode != Keys.ShiftKey)
 			{
@@ -433,7 +433,7 @@ namespace ZaltaNix
 					if (!inKeyPress)
 						keyPressValue = curValue;
 
-					float newSlideValue = curValue + bigInc;
+					float newSlideValue = curValue + step;
 					// A key step that would pass the limit stops at it, as a click does.
 					curValue = Math.Min(newSlideValue, maxValue);
 					// Refresh paints immediately, so each auto-repeat step is shown.
@@ -446,7 +446,7 @@ namespace ZaltaNix
 					if (!inKeyPress)
 						keyPressValue = curValue;
 
-					float newSlideValue = curValue - bigInc;
+					float newSlideValue = curValue - step;
 					curValue = Math.Max(newSlideValue, minValue);
 					Refresh();
 					RaiseValueChanging();
@@ -478,7 +478,7 @@ namespace ZaltaNix
 			CalcCursorRectangle();
 			
 			// Calc slider's colors
-			float colorFactor = (float)(curValue - minValue) / (maxValue - minValue);
+			float colorFactor = (curValue - minValue) / (maxValue - minValue);
 			
 			// This is half the image height, rounded down. For example, a height of 15 gives 7.
 			int verticalSpacer = (imageLeft.Height - imageLeft.Height % 2) / 2;
