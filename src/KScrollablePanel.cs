@@ -219,8 +219,8 @@ namespace ZaltaNix
                 // don't handle initial resize event
                 return;
             }
-            Point panel2Scroll = pnlOuter.AutoScrollPosition;
-            prevScroll = new Point(panel2Scroll.X, pnlOuter.AutoScrollPosition.Y);
+            Point outerScroll = pnlOuter.AutoScrollPosition;
+            prevScroll = new Point(outerScroll.X, pnlOuter.AutoScrollPosition.Y);
 
             scrollVertical.Minimum = 0;
             scrollVertical.Maximum = pnlInner.Height;
@@ -242,9 +242,9 @@ namespace ZaltaNix
         {
             base.OnPaint(e);
 
-            Point panel2Scroll = pnlOuter.AutoScrollPosition;
+            Point outerScroll = pnlOuter.AutoScrollPosition;
 
-            Point pnlScroll = new Point(panel2Scroll.X, pnlOuter.AutoScrollPosition.Y);
+            Point pnlScroll = new Point(outerScroll.X, pnlOuter.AutoScrollPosition.Y);
 
 
             // Brings the bars back in line when pnlOuter's position changed without going through
@@ -351,7 +351,6 @@ namespace ZaltaNix
             return pnlInner.Contains(control);
         }
 
-        #region Added
         /// <summary>
         /// Clean up any resources being used.
         /// <param name="disposing"></param>
@@ -455,7 +454,6 @@ namespace ZaltaNix
 
             ResumeLayout(false);
         }
-        #endregion
         #endregion
     }
 }
