@@ -179,7 +179,7 @@ namespace ZaltaNix
             Bitmap bm = Checked ? ImageOn : ImageOff;
 
             Rectangle rect = this.ClientRectangle;
-            Rectangle DestImageRect = new Rectangle(0, 0, bm.Width, bm.Height);
+            Rectangle srcImageRect = new Rectangle(0, 0, bm.Width, bm.Height);
 
 
             // Make image square with width the <padding> pixels of the check box 
@@ -199,7 +199,7 @@ namespace ZaltaNix
                     rect.Right, (rect.Height + diameter) / 2);
             }
 
-            gr.DrawImage(bm, rect, DestImageRect, GraphicsUnit.Pixel);
+            gr.DrawImage(bm, rect, srcImageRect, GraphicsUnit.Pixel);
 
             // Draw text
             int spaceFromImage = (int)(diameter * 1.25);
