@@ -50,11 +50,11 @@ namespace ZaltaNix
             float ratio = (float)itemSize / (float)iconSize.Height;
             int width = (int)(iconSize.Width * ratio);
 
-            Bitmap newSize = new Bitmap(width, itemSize);
-            Graphics g = Graphics.FromImage(newSize);
+            Bitmap resized = new Bitmap(width, itemSize);
+            Graphics g = Graphics.FromImage(resized);
             g.DrawImage(icon, new Rectangle(0, 0, width, itemSize));
             g.Dispose();
-            return newSize;
+            return resized;
         }
 
         #region Accessors
