@@ -112,8 +112,7 @@ namespace ZaltaNix
                 if (CustomSizeRequested != null) {
                     CustomSizeRequested(this, null);
                 }
-                Size size = CustomResizeHandler(curOriginalImageSize, imgFileName);
-                SetCustomSize(size);
+                SetCustomSize(CustomResizeHandler(curOriginalImageSize, imgFileName));
             }
             // In this mode the saved index is reset to the first entry rather than remembered.
             if (ShowMls) {
