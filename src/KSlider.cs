@@ -79,15 +79,15 @@ namespace ZaltaNix
             set { realTimeSlider = value; }
         }
 
-        bool enableSmooth = true;
+        bool disableForSmoothing = true;
         /// <summary>
         /// When true, the label at the top is drawn in ForeColor even while the control is disabled
         /// (see DrawText).
         /// </summary>
         public bool DisableForSmoothing
         {
-            get { return enableSmooth; }
-            set { enableSmooth = value; }
+            get { return disableForSmoothing; }
+            set { disableForSmoothing = value; }
         }
 
         /// <summary>
@@ -1193,7 +1193,7 @@ namespace ZaltaNix
             rectLastValueText.X = offset.X - (int)size.Width * 2;
             rectLastValueText.Width = (int)size.Width * 2;
             // The label turns dark gray when disabled, unless DisableForSmoothing is true.
-            g.DrawString(Text, textFont, (Enabled || enableSmooth) ? myBrush : Brushes.DarkGray, rectLeft.Width / 2 - 3, offset.Y);
+            g.DrawString(Text, textFont, (Enabled || disableForSmoothing) ? myBrush : Brushes.DarkGray, rectLeft.Width / 2 - 3, offset.Y);
             g.DrawString(val, textFont, myBrush, (float)offset.X, (float)offset.Y);
             myBrush.Dispose();
         }
